@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace WELVAVEX.AccesoTablas
+{
+    /// <summary>
+    /// INSERT INTO table (…) VALUES (…), or INSERT INTO table (…) SELECT … FROM … when From is
+    /// given.
+    /// </summary>
+    public class TInsert : TSentencia<TInsert>
+    {
+        private readonly List<KeyValuePair<string, TExpresion>> _Into = new List<KeyValuePair<string, TExpresion>>();
+
+        public string Table { get; set; }
+
+        public TInsert(Acceso_Generico pConexion) : base(pConexion) { }
+
+        public TInsert Into(string pColumna, TExpresion pExpresion)
+        {
+            _Into.Add(new KeyValuePair<string, TExpresion>(pColumna, pExpresion));
+            return this;
+        }
+
+        public bool Execute()
+        {
+            TParametros lParametros = new TParametros();
+            string lColumnas = string.Join(", ", _Into.Select(i => i.Key));
+            string lValores = string.Join(", ", _Into.Select(i => TExpresion.Sql(i.Value, lParametros)));
+            string lSql = "INSERT INTO " + Table + " (" + lColumnas + ") " + (HasFrom
+                ? "SELECT " + lValores + FromSql(lParametros) + WhereSql(lParametros)
+                : "VALUES (" + lValores + ")");
+            return Correr(lSql, lParametros, CommandType.Text, c => c.ExecuteNonQuery());
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Data;
+using WELVAVEX.AccesoDatos;
+
+namespace WELVAVEX.AccesoTablas
+{
+    /// <summary>
+    /// Base of every table manager: its transaction and connection, the result tables in _Data
+    /// and the last error in MsgError.
+    /// </summary>
+    public class TManagerTable
+    {
+        public TTransaccion _Transaccion;
+        public DataSet _Data;
+        public string MsgError;
+        protected bool _Eof;
+
+        public TManagerTable(Acceso_Generico pConexion)
+        {
+            _Transaccion = new TTransaccion(pConexion);
+            _Data = new DataSet();
+            _Eof = true;
+            MsgError = "";
+        }
+
+        /// <summary>
+        /// Removes the tables of _Data, so that the next result added is Tables[0].
+        /// </summary>
+        public void Clear()
+        {
+            _Data.Tables.Clear();
+        }
+
+        /// <summary>
+        /// MAX(column) + 1 of the table, 1 for an empty table.
+        /// </summary>
+        public int GetNext_Identity(string pTabla, string pColumna)
+        {
+            TQuery lQry = new TQuery(_Transaccion.Conexion);
+            lQry.Selected(new TMax(new TField(pColumna), pColumna));
+            lQry.From(new TFrom(pTabla, "A"));
+            if (!lQry.Open())
+            {
+                MsgError = lQry.MSG_Error;
+                return 0;
+            }
+            object lMax = lQry.Data.Rows[0][0];
+            return lMax == System.DBNull.Value ? 1 : System.Convert.ToInt32(lMax) + 1;
+        }
+    }
+}
