@@ -87,7 +87,6 @@ namespace WELVAVEX.ActivosFijos
                 I.Into("proveedor", new TValue(Cols.proveedor));
                 I.Into("responsable", new TValue(Cols.responsable));
                 I.Into("Responsable_ant", new TValue(Cols.Responsable_ant));
-                I.Into("observacion", new TValue(Cols.observacion));
                 I.Into("Enviado_Interfaz", new TValue(Cols.Enviado_Interfaz));
                 I.Into("Quien_Creo", new TValue(Cols.Quien_Creo));
                 I.Into("Fecha_Creo", new TGetDate());
@@ -181,6 +180,7 @@ namespace WELVAVEX.ActivosFijos
                 Q.Selected(new TField("A", "Orden_id"));
                 Q.Selected(new TField("A", "Contrato_id"));
                 Q.From(new TFrom("AF_Activos", "A", true));
+                Descripciones(Q);
                 // An empty string counts as no filter, the same as null.
                 if (pParam.Numero != null && pParam.Numero != "")
                 {
@@ -271,6 +271,7 @@ namespace WELVAVEX.ActivosFijos
             Cols.id_empresa = pItem.Field<Int32?>("id_empresa");
             Cols.id_clase = pItem.Field<Int32?>("id_clase");
             Cols.id_tipo = pItem.Field<Int32?>("id_tipo");
+            Cols.id_sub_tipo = pItem.Field<Int32?>("id_sub_tipo");
             Cols.Descripcion = pItem.Field<string>("Descripcion");
             Cols.id_departamento = pItem.Field<Int32?>("id_departamento");
             Cols.Deprecia = pItem.Field<bool?>("Deprecia");
@@ -314,8 +315,7 @@ namespace WELVAVEX.ActivosFijos
             Cols.Usuario_Fecha_Actualiza = pItem.Field<DateTime?>("Usuario_Fecha_Actualiza");
             Cols.Orden_id = pItem.Field<Int32?>("Orden_id");
             Cols.Contrato_id = pItem.Field<Int32?>("Contrato_id");
-            // These five descriptions only come from the aliased join columns selected in ListKey
-            // and ListKey_String.
+            // These five descriptions come from the aliased join columns that Descripciones adds.
             Cols.DepDescripcion = pItem.Field<string>("DepDescripcion");
             Cols.AreaDescripcion = pItem.Field<string>("AreaDescripcion");
             Cols.ClaseDescripcion = pItem.Field<string>("ClaseDescripcion");
@@ -325,6 +325,49 @@ namespace WELVAVEX.ActivosFijos
         }
         #endregion
 
+        /// <summary>
+        /// Adds the department, area, class, type and subtype descriptions that Record_Col reads,
+        /// from left joins on the asset "A". The third TField argument is the alias the column gets
+        /// in the result; Record_Col reads these descriptions by alias, so any rename must change
+        /// both places.
+        /// </summary>
+        private void Descripciones(TQuery Q)
+        {
+            Q.Selected(new TField("D", "Descripcion","DepDescripcion"));
+            Q.Selected(new TField("C", "Descripcion","AreaDescripcion"));
+            Q.Selected(new TField("E", "des_clase","ClaseDescripcion"));
+            Q.Selected(new TField("T", "Des_Tipo", "TipoDescripcion"));
+            Q.Selected(new TField("S", "des_subtipo", "SubTipoDescripcion"));
+            // All joins are left joins, so an asset with no matching area, department, class,
+            // type or subtype is still returned, and the description for it is null.
+            TJoin J = new TJoin(TTipoJoin.Left, "PL_Areas", "C");
+            J.Where(new TField("A", "id_area"), OperadoresFiltros.Igual, new TField("C", "Id"));
+            TJoin JDep = new TJoin(TTipoJoin.Left, "PL_Departamentos", "D");
+            JDep.Where(new TField("A", "id_departamento"), OperadoresFiltros.Igual, new TField("D", "Id"));
+            // Departments are matched on both id and company, so the same department id in
+            // another company does not match.
+            JDep.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("D", "Empresa"));
+            TJoin J1 = new TJoin(TTipoJoin.Left, "AF_Clases", "E");
+            J1.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("E", "id_empresa"));
+            J1.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("E", "id_clase"));
+            // Types are keyed by company, class and type together. Changing any of those three
+            // ids on the asset changes which type description is found.
+            TJoin J2 = new TJoin(TTipoJoin.Left, "AF_Tipos", "T");
+            J2.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("T", "Id_Empresa"));
+            J2.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("T", "Id_Clase"));
+            J2.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("T", "Id_Tipo"));
+            // Subtypes are matched on company, type and subtype.
+            TJoin J3 = new TJoin(TTipoJoin.Left, "AF_Sub_Tipos", "S");
+            J3.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("S", "id_empresa"));
+            J3.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("S", "id_tipo"));
+            J3.Where(new TField("A", "id_sub_tipo"), OperadoresFiltros.Igual, new TField("S", "id_sub_tipo"));
+
+            Q.From(J);
+            Q.From(JDep);
+            Q.From(J1);
+            Q.From(J2);
+            Q.From(J3);
+        }
         #region ListKey
         /// <summary>
         /// Loads the single asset whose Num_Activo equals Cols.Num_Activo, with the department,
@@ -387,45 +430,10 @@ namespace WELVAVEX.ActivosFijos
                 Q.Selected(new TField("A", "Usuario_Fecha_Actualiza"));
                 Q.Selected(new TField("A", "Orden_id"));
                 Q.Selected(new TField("A", "Contrato_id"));
-                // The third argument is the alias the column gets in the result. Record_Col reads
-                // these descriptions by alias, so any rename must change both places.
-                Q.Selected(new TField("D", "Descripcion","DepDescripcion"));
-                Q.Selected(new TField("C", "Descripcion","AreaDescripcion"));
-                Q.Selected(new TField("E", "des_clase","ClaseDescripcion"));
-                Q.Selected(new TField("T", "Des_Tipo", "TipoDescripcion"));
-                Q.Selected(new TField("S", "des_subtipo", "SubTipoDescripcion"));
 
                 Q.From(new TFrom("AF_Activos", "A", true));
                 Q.Where(new TField("A", "Num_Activo"), OperadoresFiltros.Igual, new TValue(Cols.Num_Activo));
-                // All joins are left joins, so an asset with no matching area, department, class,
-                // type or subtype is still returned, and the description for it is null.
-                TJoin J = new TJoin(TTipoJoin.Left, "PL_Areas", "C");
-                J.Where(new TField("A", "id_area"), OperadoresFiltros.Igual, new TField("C", "Id"));
-                TJoin JDep = new TJoin(TTipoJoin.Left, "PL_Departamentos", "D");
-                JDep.Where(new TField("A", "id_departamento"), OperadoresFiltros.Igual, new TField("D", "Id"));
-                // Departments are matched on both id and company, so the same department id in
-                // another company does not match.
-                JDep.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("D", "Empresa"));
-                TJoin J1 = new TJoin(TTipoJoin.Left, "AF_Clases", "E");
-                J1.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("E", "id_empresa"));
-                J1.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("E", "id_clase"));
-                // Types are keyed by company, class and type together. Changing any of those three
-                // ids on the asset changes which type description is found.
-                TJoin J2 = new TJoin(TTipoJoin.Left, "AF_Tipos", "T");
-                J2.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("T", "Id_Empresa"));
-                J2.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("T", "Id_Clase"));
-                J2.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("T", "Id_Tipo"));
-                // Subtypes are matched on company, type and subtype.
-                TJoin J3 = new TJoin(TTipoJoin.Left, "AF_Sub_Tipos", "S");
-                J3.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("S", "id_empresa"));
-                J3.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("S", "id_tipo"));
-                J3.Where(new TField("A", "id_sub_tipo"), OperadoresFiltros.Igual, new TField("S", "id_sub_tipo"));
-
-                Q.From(J);
-                Q.From(JDep);
-                Q.From(J1);
-                Q.From(J2);
-                Q.From(J3);
+                Descripciones(Q);
                 // Open must succeed before RowCount and Data are read. A query that runs but finds
                 // no row is a separate false result from a query that fails.
                 if (Q.Open())
@@ -526,38 +534,12 @@ namespace WELVAVEX.ActivosFijos
                 Q.Selected(new TField("A", "Usuario_Fecha_Actualiza"));
                 Q.Selected(new TField("A", "Orden_id"));
                 Q.Selected(new TField("A", "Contrato_id"));
-                Q.Selected(new TField("D", "Descripcion", "DepDescripcion"));
-                Q.Selected(new TField("C", "Descripcion", "AreaDescripcion"));
-                Q.Selected(new TField("E", "des_clase", "ClaseDescripcion"));
-                Q.Selected(new TField("T", "Des_Tipo", "TipoDescripcion"));
-                Q.Selected(new TField("S", "des_subtipo", "SubTipoDescripcion"));
 
                 Q.From(new TFrom("AF_Activos", "A", true));
                 // Matches Num_Anterior exactly. When several assets share a former number, only
                 // the first row returned is kept.
                 Q.Where(new TField("A", "Num_Anterior"), OperadoresFiltros.Igual, new TValue(Cols.Num_Anterior));
-                TJoin J = new TJoin(TTipoJoin.Left, "PL_Areas", "C");
-                J.Where(new TField("A", "id_area"), OperadoresFiltros.Igual, new TField("C", "Id"));
-                TJoin JDep = new TJoin(TTipoJoin.Left, "PL_Departamentos", "D");
-                JDep.Where(new TField("A", "id_departamento"), OperadoresFiltros.Igual, new TField("D", "Id"));
-                JDep.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("D", "Empresa"));
-                TJoin J1 = new TJoin(TTipoJoin.Left, "AF_Clases", "E");
-                J1.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("E", "id_empresa"));
-                J1.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("E", "id_clase"));
-                TJoin J2 = new TJoin(TTipoJoin.Left, "AF_Tipos", "T");
-                J2.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("T", "Id_Empresa"));
-                J2.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("T", "Id_Clase"));
-                J2.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("T", "Id_Tipo"));
-                TJoin J3 = new TJoin(TTipoJoin.Left, "AF_Sub_Tipos", "S");
-                J3.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("S", "id_empresa"));
-                J3.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("S", "id_tipo"));
-                J3.Where(new TField("A", "id_sub_tipo"), OperadoresFiltros.Igual, new TField("S", "id_sub_tipo"));
-
-                Q.From(J);
-                Q.From(JDep);
-                Q.From(J1);
-                Q.From(J2);
-                Q.From(J3);
+                Descripciones(Q);
                 if (Q.Open())
                 {
                     if (Q.RowCount > 0)

@@ -50,10 +50,9 @@ namespace WELVAVEX.ActivosFijos
 
             StrSql.From(new TFrom("AF_Clases", "A", true));
             StrSql.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TValue (pParam.Empresa));
-            // The filter is applied only when Nombre is set, but the pattern value is taken from
-            // Descripcion.
+            // The filter is applied only when Nombre is set, and its pattern is taken from Nombre.
             if(!string.IsNullOrEmpty( pParam.Nombre))
-            StrSql.Where(new TField("A", "des_clase"), OperadoresFiltros.Como, new TConjunto(pParam.Descripcion));
+            StrSql.Where(new TField("A", "des_clase"), OperadoresFiltros.Como, new TConjunto(pParam.Nombre));
             StrSql.OrdenBy(new TField("A", "des_clase"), TipoOrden.Ascendente);
 
 

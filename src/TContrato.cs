@@ -122,6 +122,9 @@ namespace WELVAVEX.ActivosFijos
                 Query.Selected(new TField("A", "Responsable_empleado"));
 
                 Query.From(new TFrom("AF_Contratos", "A"));
+                // Listar has no company filter, so its lookups are left joins: a FULL join would add
+                // a row for every employee and supplier that has no contract.
+                Nombres(Query, TTipoJoin.Left);
 
                 // The Numero_Contrato filter is added only for a non-null, non-empty number.
                 // Otherwise every contract is listed, ordered by number.
@@ -166,6 +169,47 @@ namespace WELVAVEX.ActivosFijos
                 return false;
             }
         }
+        /// <summary>
+        /// Adds the lessor, currency and responsible columns that Record_Col reads, joined on the
+        /// contract "A": employees and suppliers by pTipo, currencies by a left join.
+        /// </summary>
+        private void Nombres(TQuery Query, TTipoJoin pTipo)
+        {
+            TJoin JEmpleados = new TJoin(pTipo, "Pl_empleados", "E");
+            JEmpleados.Where(new TField("E", "empresa"), OperadoresFiltros.IgualQue,
+           new TField("A", "empresa"));
+            JEmpleados.Where(new TField("E", "empleado"), OperadoresFiltros.IgualQue,
+           new TField("A", "Responsable_empleado"));
+
+            // Left join, so a contract whose Moneda has no match in Monedas is still returned,
+            // with a null MonedaSimbolo.
+            TJoin JMonedas = new TJoin(TTipoJoin.Left, "Monedas", "M");
+            JMonedas.Where(new TField("A", "Moneda"), OperadoresFiltros.IgualQue,
+           new TField("M", "ID"));
+
+            TJoin JProveedor = new TJoin(pTipo, "cxp_Proveedores", "P");
+            JProveedor.Where(new TField("P", "Empresa"), OperadoresFiltros.IgualQue,
+           new TField("A", "empresa"));
+            JProveedor.Where(new TField("P", "ID"), OperadoresFiltros.IgualQue,
+           new TField("A", "Arrendante_id"));
+
+            Query.Selected(new TField("A", "Arrendante_id"));
+            Query.Selected(new TField("A", "Moneda"));
+            Query.Selected(new TField("P", "Nombre", "Arrendante_Nombre"));
+            Query.Selected(new TField("M", "Nombre_Corto", "MonedaSimbolo"));
+            // Joins trimmed Nombre, Apellido1 and Apellido2 with single spaces into
+            // Responsable_Nombre. For example, "Ana  ", "Ruiz" and "Soto" give "Ana Ruiz
+            // Soto".
+            Query.Selected(
+            new TConcat(
+            new TConcat(new TTrim(new TField("E", "Nombre")), new TTrim(new TField("E", "Apellido1")), " "),
+            new TTrim(new TField("E", "Apellido2")), "Responsable_Nombre", " "));
+
+            Query.From(JEmpleados);
+            Query.From(JProveedor);
+            Query.From(JMonedas);
+        }
+
         /// <summary>
         /// Maps every row of Tables[0] into ColsList. Record_Col also overwrites Cols, so after the
         /// loop Cols holds the last row.
@@ -479,24 +523,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TJoin JEmpleados = new TJoin(TTipoJoin.Full, "Pl_empleados", "E");
-                JEmpleados.Where(new TField("E", "empresa"), OperadoresFiltros.IgualQue,
-               new TField("A", "empresa"));
-                JEmpleados.Where(new TField("E", "empleado"), OperadoresFiltros.IgualQue,
-               new TField("A", "Responsable_empleado"));
-
-                // Left join, so a contract whose Moneda has no match in Monedas is still returned,
-                // with a null MonedaSimbolo.
-                TJoin JMonedas = new TJoin(TTipoJoin.Left, "Monedas", "M");
-                JMonedas.Where(new TField("A", "Moneda"), OperadoresFiltros.IgualQue,
-               new TField("M", "ID"));
-
-                TJoin JProveedor = new TJoin(TTipoJoin.Full, "cxp_Proveedores", "P");
-                JProveedor.Where(new TField("P", "Empresa"), OperadoresFiltros.IgualQue,
-               new TField("A", "empresa"));
-                JProveedor.Where(new TField("P", "ID"), OperadoresFiltros.IgualQue,
-               new TField("A", "Arrendante_id"));
-
                 TQuery Query = new TQuery(_Transaccion.Conexion);
 
                 Query.Selected(new TField("A", "Empresa"));
@@ -514,22 +540,8 @@ namespace WELVAVEX.ActivosFijos
                 Query.Selected(new TField("A", "Usuario_crea"));
                 Query.Selected(new TField("A", "Usuario_modifica"));
                 Query.Selected(new TField("A", "Responsable_empleado"));
-                Query.Selected(new TField("A", "Arrendante_id"));
-                Query.Selected(new TField("A", "Moneda"));
-                Query.Selected(new TField("P", "Nombre", "Arrendante_Nombre"));
-                Query.Selected(new TField("M", "Nombre_Corto", "MonedaSimbolo"));
-                // Joins trimmed Nombre, Apellido1 and Apellido2 with single spaces into
-                // Responsable_Nombre. For example, "Ana  ", "Ruiz" and "Soto" give "Ana Ruiz
-                // Soto".
-                Query.Selected(
-                new TConcat(
-                new TConcat(new TTrim(new TField("E", "Nombre")), new TTrim(new TField("E", "Apellido1")), " "),
-                new TTrim(new TField("E", "Apellido2")), "Responsable_Nombre", " "));
-
                 Query.From(new TFrom("AF_Contratos", "A"));
-                Query.From(JEmpleados);
-                Query.From(JProveedor);
-                Query.From(JMonedas);
+                Nombres(Query, TTipoJoin.Full);
 
                 Query.Where(
                 new TField("A", "Empresa"),
@@ -670,22 +682,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public List<TREG_Contratos> Lista_Web(int pEmp_Id)
         {
-            TJoin JEmpleados = new TJoin(TTipoJoin.Full, "Pl_empleados", "E");
-            JEmpleados.Where(new TField("E", "empresa"), OperadoresFiltros.IgualQue,
-           new TField("A", "empresa"));
-            JEmpleados.Where(new TField("E", "empleado"), OperadoresFiltros.IgualQue,
-           new TField("A", "Responsable_empleado"));
-
-            TJoin JMonedas = new TJoin(TTipoJoin.Left, "Monedas", "M");
-            JMonedas.Where(new TField("A", "Moneda"), OperadoresFiltros.IgualQue,
-           new TField("M", "ID"));
-
-            TJoin JProveedor = new TJoin(TTipoJoin.Full, "cxp_Proveedores", "P");
-            JProveedor.Where(new TField("P", "Empresa"), OperadoresFiltros.IgualQue,
-           new TField("A", "empresa"));
-            JProveedor.Where(new TField("P", "ID"), OperadoresFiltros.IgualQue,
-           new TField("A", "Arrendante_id"));
-
             List<TREG_Contratos> Lista = new List<TREG_Contratos>();
             TQuery Query = new TQuery(_Transaccion.Conexion);
 
@@ -704,20 +700,9 @@ namespace WELVAVEX.ActivosFijos
             Query.Selected(new TField("A", "Usuario_crea"));
             Query.Selected(new TField("A", "Usuario_modifica"));
             Query.Selected(new TField("A", "Responsable_empleado"));
-            Query.Selected(new TField("A", "Arrendante_id"));
-            Query.Selected(new TField("A", "Moneda"));
-            Query.Selected(new TField("M", "Nombre_Corto", "MonedaSimbolo"));
-            Query.Selected(new TField("P", "Nombre", "Arrendante_Nombre"));
-            Query.Selected(
-            new TConcat(
-            new TConcat(new TTrim(new TField("E", "Nombre")), new TTrim(new TField("E", "Apellido1")), " "),
-            new TTrim(new TField("E", "Apellido2")), "Responsable_Nombre", " "));
 
             Query.From(new TFrom("AF_Contratos", "A"));
-
-            Query.From(JEmpleados);
-            Query.From(JProveedor);
-            Query.From(JMonedas);
+            Nombres(Query, TTipoJoin.Full);
 
             Query.Where(
             new TField("A", "Empresa"),

@@ -354,13 +354,14 @@ namespace WELVAVEX.ActivosFijos
 
                 // Action 1 updates existing lines. It marks a row when its Num_Activo already
                 // belongs to the same company under a different contract, so one asset code cannot
-                // be attached to two contracts.
+                // be attached to two contracts. The uploaded code is matched with Num_Anterior, as
+                // in the rest of the bulk load.
                 if (pAccion == 1) 
                 {
                     TJoin lJoin = new TJoin(TTipoJoin.Right, "Af_Activos", "B");
                     lJoin.Where(new TField("B", "id_empresa"), OperadoresFiltros.Igual, new TField("A", "id_empresa"))
-                    .Where(new TField("B", "Contrato_Id"), OperadoresFiltros.Igual, new TField("A", "Contrato_Id"))
-                    .Where(new TField("B", "Num_Activo"), OperadoresFiltros.Igual, new TField("A", "Num_Activo"));
+                    .Where(new TField("B", "Contrato_Id"), OperadoresFiltros.Diferente, new TField("A", "Contrato_Id"))
+                    .Where(new TField("B", "Num_Anterior"), OperadoresFiltros.Igual, new TField("A", "Num_Activo"));
 
                     TUpdate lUpdate = new TUpdate(_Transaccion.Conexion);
                     lUpdate.Table = pTabla;
@@ -371,7 +372,7 @@ namespace WELVAVEX.ActivosFijos
                     .From(lJoin)
                     .Where(new TField("Error"), OperadoresFiltros.Igual, new TValue(0))
                     .Where(new TField("B", "Contrato_id"), OperadoresFiltros.Diferente, new TField("A", "Contrato_id"))
-                    .Where(new TField("B", "Num_Activo"), OperadoresFiltros.Igual, new TField("A", "Num_Activo"));
+                    .Where(new TField("B", "Num_Anterior"), OperadoresFiltros.Igual, new TField("A", "Num_Activo"));
                     if (!lUpdate.Execute())
                     {
                         throw new Exception(lUpdate.MSG_Error);
@@ -599,14 +600,13 @@ namespace WELVAVEX.ActivosFijos
                 lJDepto.Where(new TField("D", "Empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                 .Where(new TField("D", "Descripcion"), OperadoresFiltros.Igual, new TField("T", "Departamento"));
 
-                // The contract and employee joins are RIGHT joins, unlike the LEFT joins for the
-                // catalog lookups. Together with the validation above, this relies on every row
-                // having a matching contract and employee.
-                TJoin lJContrato = new TJoin(TTipoJoin.Right, "AF_Contratos", "CT");
+                // The contract and employee joins are LEFT joins like the catalog lookups, so the
+                // lines come from the uploaded rows alone.
+                TJoin lJContrato = new TJoin(TTipoJoin.Left, "AF_Contratos", "CT");
                 lJContrato.Where(new TField("CT", "Empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                     .Where(new TField("CT", "Contrato_id"), OperadoresFiltros.Igual, new TField("T", "Contrato_id"));
 
-                TJoin lJemple = new TJoin(TTipoJoin.Right, "PL_Empleados", "E");
+                TJoin lJemple = new TJoin(TTipoJoin.Left, "PL_Empleados", "E");
                 lJemple.Where(new TField("E", "Empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                     .Where(new TConcat(new TTrim(new TField("E", "Apellido1")), new TConcat(new TTrim(new TField("E", "Apellido2")), new TTrim(new TField("E", "Nombre")), " "), " "), OperadoresFiltros.Igual, new TField("T", "Responsable"));
 
@@ -686,7 +686,8 @@ namespace WELVAVEX.ActivosFijos
                     .Into("Fecha_Creo", new TGetDate())
                     .Into("Usuario_Modifica", new TValue(Cols.Quien_Creo))
                     .Into("Usuario_Fecha_Actualiza", new TGetDate())
-                    .Into("id_responsable", new TField("TMP", "Empleado"));
+                    .Into("id_responsable", new TField("TMP", "Empleado"))
+                    .Into("id_proveedor", new TField("TMP", "id_proveedor"));
 
                 lInsert.From(new TFrom(lQry, "TMP"));
                 if (lInsert.Execute())

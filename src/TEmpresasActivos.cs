@@ -95,8 +95,8 @@ namespace WELVAVEX.ActivosFijos
             {
                 if (Qry.RowCount > 0)
                 {
-                    // The table is added without clearing _Data first, so Tables[0] is whichever
-                    // table was added first on this instance.
+                    // _Data is cleared first, so Tables[0] is this result.
+                    Clear();
                     _Data.Tables.Add(Qry.Data);
                     DataRow Item = _Data.Tables[0].Rows[0];
                     TRegEmpresasActivos Reg = new TRegEmpresasActivos();
@@ -140,8 +140,8 @@ namespace WELVAVEX.ActivosFijos
             {
                 if (Qry.RowCount > 0)
                 {
-                    // Reads _Data.Tables[0] rather than Qry.Data. This only matches the current
-                    // result when _Data held no table before.
+                    // _Data is cleared first, so Tables[0] is this result.
+                    Clear();
                     _Data.Tables.Add(Qry.Data);
                     DataRow Item = _Data.Tables[0].Rows[0];
                     ret = new TRegEmpresasActivos()

@@ -90,9 +90,11 @@ namespace WELVAVEX.ActivosFijos
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "Empresa"));
+				Query.Selected(new TField("A", "Empleado", "Responsable_empleado"));
 				Query.Selected(new TField("A", "Nombre"));
 				Query.Selected(new TField("A", "Apellido1"));
 				Query.Selected(new TField("A", "Apellido2"));
+				Query.Selected(new TConcat(new TConcat(new TField("", "rtrim(Nombre)"), new TField("", "rtrim(Apellido1)"), " "), new TField("", "rtrim(Apellido2)"), "Responsable_Nombre", " "));
 
 				Query.From(new TFrom("pl_empleados", "A", true));
 				Query.Where(new TField("A", "empresa"), OperadoresFiltros.Igual, new TValue(pParam.Empresa));
