@@ -21,7 +21,7 @@ public sealed class ResultSet
         if (d is "int" or "smallint" or "tinyint") return ColumnType.Int;
         if (d == "bit") return ColumnType.Bit;
         if (d is "float" or "double" or "real" && declared != "REAL") return ColumnType.Float;
-        if (d is "decimal" or "numeric" or "money") return ColumnType.Decimal;
+        if (d.StartsWith("decimal") || d.StartsWith("numeric") || d.StartsWith("money")) return ColumnType.Decimal;
         if (d.Contains("date")) return ColumnType.DateTime;
         if (d.Contains("char") || (d == "text" && declared != "TEXT")) return ColumnType.NVarChar;
         var present = values.Where(v => v is not DBNull && v != null).ToList();
