@@ -38,6 +38,16 @@ public sealed class Hosts : IDisposable
         cmd.ExecuteNonQuery();
     }
 
+    /// <summary>The first value of a query the library has no call for, its values as @v0, @v1, ….</summary>
+    public object Valor(string sql, params object[] values)
+    {
+        using var cn = new SqlConnection(Server.ConnectionString);
+        cn.Open();
+        using var cmd = new SqlCommand(sql, cn);
+        for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@v" + i, values[i]);
+        return cmd.ExecuteScalar();
+    }
+
     public void Dispose() => Server.Dispose();
 }
 

@@ -48,7 +48,8 @@ public sealed class SqlEngine : IDisposable
     public List<ResultSet> Execute(string sql, IDictionary<string, object> parameters)
     {
         var results = new List<ResultSet>();
-        Execute(Token.Split(sql), parameters, results);
+        try { Execute(Token.Split(sql), parameters, results); }
+        finally { _fmtOnly = false; }
         return results;
     }
 
@@ -70,6 +71,14 @@ public sealed class SqlEngine : IDisposable
     void Statement(List<Token> s, IDictionary<string, object> p, List<ResultSet> results)
     {
         int tran = InTransaction ? 1 : 0;
+        SqlRewriter.OneValuePerColumn(s);
+        int next = s.FindIndex(1, x => x.Is("FMTONLY"));
+        if (next > 1 && s[next - 1].Is("SET"))
+        {
+            Statement(s.GetRange(0, next - 1), p, results);
+            Statement(s.GetRange(next - 1, s.Count - next + 1), p, results);
+            return;
+        }
         if (s[0].Is("CREATE") && (s[1].Is("PROCEDURE") || s[1].Is("PROC")))
         {
             int body = s.FindIndex(x => x.Is("AS")) + 1;
@@ -89,11 +98,9 @@ public sealed class SqlEngine : IDisposable
             Execute(Block(s), p, results);
         else if (s[0].Is("SET") && s[1].Is("FMTONLY"))
         {
-            int select = s.FindIndex(x => x.Is("SELECT")), off = s.FindLastIndex(x => x.Is("SET"));
-            if (select < 0) { _fmtOnly = s[2].Is("ON"); return; }
-            _fmtOnly = true;
-            try { Statement(s.GetRange(select, off - select), p, results); }
-            finally { _fmtOnly = false; }
+            // SqlBulkCopy sends SET FMTONLY ON select * from [t] SET FMTONLY OFF with no semicolons.
+            _fmtOnly = s[2].Is("ON");
+            if (s.Count > 3) Statement(s.GetRange(3, s.Count - 3), p, results);
         }
         else if (s[0].Is("SET"))
             return;

@@ -103,6 +103,24 @@ public static class SqlRewriter
         return limit == null ? sql : sql + " LIMIT " + limit;
     }
 
+    /// <summary>Refuses, as SQL Server does, an INSERT column list or an UPDATE SET that names a column twice.</summary>
+    public static void OneValuePerColumn(List<Token> s)
+    {
+        IEnumerable<string> names = null;
+        if (s[0].Is("INSERT") && s.Count > 3 && s[1].Is("INTO") && s[3].Text == "(")
+            names = Commas(s.GetRange(4, Close(s, 3) - 4)).Select(c => c.Count > 0 ? c[0].Name : null);
+        else if (s[0].Is("UPDATE"))
+        {
+            int set = Find(s, 0, x => x.Is("SET"));
+            int end = Find(s, set, x => x.Is("FROM") || x.Is("WHERE"));
+            names = Commas(s.GetRange(set + 1, (end < 0 ? s.Count : end) - set - 1))
+                .Select(a => a.FindIndex(x => x.Text == "=") is int eq and > 0 ? a[eq - 1].Name : null);
+        }
+        var twice = names?.Where(n => n != null).GroupBy(n => n, StringComparer.OrdinalIgnoreCase).FirstOrDefault(g => g.Count() > 1);
+        if (twice != null)
+            throw new InvalidOperationException("The column name '" + twice.Key + "' is specified more than once in the SET clause or column list of an INSERT. A column cannot be assigned more than one value in the same clause.");
+    }
+
     /// <summary>CREATE TABLE for SQLite: IDENTITY(1,1) as an autoincrement key, text compared case-insensitively.</summary>
     public static string CreateTable(List<Token> t)
     {
