@@ -1,12 +1,16 @@
 using System.Data.SqlClient;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using SqlServerStandIn;
 using WELVAVEX.AccesoTablas;
 
 namespace ActivosFijos.Tests;
 
 /// <summary>
-/// The SQL Server stand-in, started in-process on a free loopback port with db/schema.sql, shared by
-/// every test; each test works in companies of its own.
+/// The SQL Server stand-in, started in-process on a free loopback port with db/schema.sql, and
+/// Azurite (node_modules, installed by npm) on another, shared by every test; each test works in
+/// companies and containers of its own.
 /// </summary>
 public sealed class Hosts : IDisposable
 {
@@ -19,6 +23,31 @@ public sealed class Hosts : IDisposable
         while (!File.Exists(Path.Combine(dir, "db", "schema.sql"))) dir = Path.GetDirectoryName(dir);
         Root = dir;
         Server = new StandInServer(0, Path.Combine(dir, "db", "schema.sql"));
+        int port = FreePort();
+        _azurite = Process.Start(new ProcessStartInfo(Path.Combine(dir, "node_modules", ".bin", "azurite-blob"),
+            "--blobHost 127.0.0.1 --blobPort " + port + " --skipApiVersionCheck --silent --location " + _blobs)
+            { RedirectStandardOutput = true, RedirectStandardError = true });
+        BlobConnectionString = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:" + port + "/devstoreaccount1;";
+        for (var until = DateTime.Now.AddSeconds(60); ; Thread.Sleep(200))
+        {
+            try { using var probe = new TcpClient("127.0.0.1", port); break; }
+            catch (SocketException) when (DateTime.Now < until && !_azurite.HasExited) { }
+        }
+    }
+
+    readonly Process _azurite;
+    readonly string _blobs = Directory.CreateTempSubdirectory("azurite-").FullName;
+
+    /// <summary>Azurite's development account on its loopback port.</summary>
+    public string BlobConnectionString { get; }
+
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public string Root { get; }
@@ -48,7 +77,13 @@ public sealed class Hosts : IDisposable
         return cmd.ExecuteScalar();
     }
 
-    public void Dispose() => Server.Dispose();
+    public void Dispose()
+    {
+        Server.Dispose();
+        _azurite.Kill(true);
+        _azurite.WaitForExit();
+        Directory.Delete(_blobs, true);
+    }
 }
 
 [CollectionDefinition("hosts")]
