@@ -32,14 +32,12 @@ public class CatalogosTests
     }
 
     [Fact]
-    public void TiposYSubtipos_ByClassAndType_LookUpByKey()
+    public void Tipos_ByClass_ListByCompany_LookUpByKey()
     {
         int e = Hosts.NuevaEmpresa();
         _h.Insertar("AF_Tipos", "Id_Empresa, Id_Tipo, Id_Clase, Des_Tipo", e, 1, 1, "Sedan");
         _h.Insertar("AF_Tipos", "Id_Empresa, Id_Tipo, Id_Clase, Des_Tipo", e, 2, 1, "Pickup");
         _h.Insertar("AF_Tipos", "Id_Empresa, Id_Tipo, Id_Clase, Des_Tipo", e, 3, 2, "Laptop");
-        _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 1, 2, "Doble cabina");
-        _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 2, 2, "Sencilla");
 
         var tipos = new TTipoActivo(_h.Conexion());
         tipos.Cols = new TREG_TipoActivo { Id_Empresa = e, Id_Clase = 1 };
@@ -51,7 +49,14 @@ public class CatalogosTests
         tipo.Cols = new TREG_TipoActivo { Id_Empresa = e, Id_Tipo = 3 };
         Assert.True(tipo.ListKey());
         Assert.Equal(("Laptop", 2), (tipo.Cols.Des_tipo, tipo.Cols.Id_Clase));
+    }
 
+    [Fact]
+    public void Subtipos_ByType_ListByCompany_LookUpByKey()
+    {
+        int e = Hosts.NuevaEmpresa();
+        _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 1, 2, "Doble cabina");
+        _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 2, 2, "Sencilla");
         var subtipos = new TSubTipoActivo(_h.Conexion());
         subtipos.Cols = new TREG_SubTipoActivo { id_empresa = e, id_tipo = 2 };
         Assert.Equal(new[] { "Doble cabina", "Sencilla" }, subtipos.Lista_Web().Select(s => s.des_subtipo));
@@ -66,20 +71,26 @@ public class CatalogosTests
     }
 
     [Fact]
-    public void DepartamentosYAreas_OfCompany()
+    public void Areas_AssignedToCompany()
     {
         int e = Hosts.NuevaEmpresa();
         _h.Insertar("Pl_Areas", "Id, Descripcion", e * 10 + 1, "Produccion");
         _h.Insertar("Pl_Areas", "Id, Descripcion", e * 10 + 2, "Ventas");
+        _h.Insertar("Pl_Areas", "Id, Descripcion", e * 10 + 3, "Sin asignar");
         _h.Insertar("PL_Area_Empresa", "Area, Empresa", e * 10 + 1, e);
         _h.Insertar("PL_Area_Empresa", "Area, Empresa", e * 10 + 2, e);
-        _h.Insertar("PL_Departamentos", "Id, Empresa, Area, Descripcion", e * 10 + 1, e, e * 10 + 1, "Mantenimiento");
-        _h.Insertar("PL_Departamentos", "Id, Empresa, Area, Descripcion", e * 10 + 2, e, e * 10 + 1, "Ensamble");
-
         var areas = new TAreaActivo(_h.Conexion()).Area_Lista(new ParamFilter { Empresa = e });
         Assert.Equal(new[] { "Produccion", "Ventas" }, areas.Select(a => a.Descripcion).OrderBy(d => d));
         Assert.Empty(new TAreaActivo(_h.Conexion()).Area_Lista(new ParamFilter { Empresa = Hosts.NuevaEmpresa() }));
+    }
 
+    [Fact]
+    public void Departamentos_OfCompanyAndArea_ById_ByKey()
+    {
+        int e = Hosts.NuevaEmpresa();
+        _h.Insertar("PL_Departamentos", "Id, Empresa, Area, Descripcion", e * 10 + 1, e, e * 10 + 1, "Mantenimiento");
+        _h.Insertar("PL_Departamentos", "Id, Empresa, Area, Descripcion", e * 10 + 2, e, e * 10 + 1, "Ensamble");
+        _h.Insertar("PL_Departamentos", "Id, Empresa, Area, Descripcion", e * 10 + 3, e, e * 10 + 2, "Bodega");
         var deptos = new TDepartamentos(_h.Conexion());
         deptos.Cols = new TREG_DepartamentoActivo { Empresa = e, Area = e * 10 + 1 };
         Assert.Equal(new[] { "Ensamble", "Mantenimiento" }, deptos.Lista_Web().Select(d => d.Descripcion));
