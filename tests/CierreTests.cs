@@ -85,6 +85,16 @@ public class CierreTests
     }
 
     [Fact]
+    public void Cierre_ServerUnreachable_ReportsInMsgError()
+    {
+        var caido = new Acceso_Generico("Server=127.0.0.1,1;Database=x;User Id=sa;Password=x;Connect Timeout=2");
+        var cierre = new TAFCierre(caido) { Cols = new TRegAFCierre { Empresa = 1, Ano = 2024, Mes = 1 } };
+        Assert.False(cierre.Guardar());
+        Assert.NotEqual("", cierre.MsgError);
+        Assert.Equal(-1, new TAFCierre(caido).Next_Identity());
+    }
+
+    [Fact]
     public void NextIdentity_CountsUpFromTheStoredProcedure()
     {
         Assert.Equal(1, new TAFCierre(_h.Conexion()).Next_Identity());
