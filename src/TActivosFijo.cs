@@ -368,6 +368,7 @@ namespace WELVAVEX.ActivosFijos
             Q.From(J2);
             Q.From(J3);
         }
+
         #region ListKey
         /// <summary>
         /// Loads the single asset whose Num_Activo equals Cols.Num_Activo, with the department,
