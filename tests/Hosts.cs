@@ -27,6 +27,10 @@ public sealed class Hosts : IDisposable
         _azurite = Process.Start(new ProcessStartInfo(Path.Combine(dir, "node_modules", ".bin", "azurite-blob"),
             "--blobHost 127.0.0.1 --blobPort " + port + " --skipApiVersionCheck --silent --location " + _blobs)
             { RedirectStandardOutput = true, RedirectStandardError = true });
+        _azurite.OutputDataReceived += (_, _) => { };
+        _azurite.ErrorDataReceived += (_, _) => { };
+        _azurite.BeginOutputReadLine();
+        _azurite.BeginErrorReadLine();
         BlobConnectionString = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:" + port + "/devstoreaccount1;";
         for (var until = DateTime.Now.AddSeconds(60); ; Thread.Sleep(200))
         {
