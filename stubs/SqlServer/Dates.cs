@@ -20,7 +20,7 @@ public static class Dates
     }
 
     /// <summary>CONVERT(VARCHAR(n), x[, style]): style 112 is yyyymmdd.</summary>
-    public static string Convert112(object value, long? style)
+    public static string ConvertToText(object value, long? style)
     {
         if (value is null or DBNull) return null;
         if (style == 112) return Read(value)?.ToString("yyyyMMdd", CultureInfo.InvariantCulture);

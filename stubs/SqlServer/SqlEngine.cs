@@ -31,8 +31,8 @@ public sealed class SqlEngine : IDisposable
         _db.DefaultTimeout = 60;
         Run("PRAGMA busy_timeout = 60000", null);
         _db.CreateFunction("GETDATE", () => Dates.Store(DateTime.Now));
-        _db.CreateFunction<object, string>("TDS_CONVERT", v => Dates.Convert112(v, null));
-        _db.CreateFunction<object, long?, string>("TDS_CONVERT", (v, style) => Dates.Convert112(v, style));
+        _db.CreateFunction<object, string>("TDS_CONVERT", v => Dates.ConvertToText(v, null));
+        _db.CreateFunction<object, long?, string>("TDS_CONVERT", (v, style) => Dates.ConvertToText(v, style));
         _db.CreateFunction<string, long, object, string>("DATEADD", Dates.Add);
     }
 
