@@ -146,10 +146,7 @@ public sealed class SqlEngine : IDisposable
         }
         var rows = Matches(s[1].Name, s, from, select, p, tran);
         string update = "UPDATE [" + s[1].Name + "] SET " + string.Join(", ", assignments.Select((a, i) => "[" + a[a.FindIndex(x => x.Text == "=") - 1].Name + "] = @__v" + i)) + " WHERE rowid = @__id";
-        return Apply(rows, update, (row, values) =>
-        {
-            for (int i = 1; i < row.Length; i++) values["@__v" + (i - 1)] = row[i];
-        });
+        return Apply(rows, update, "@__v");
     }
 
     /// <summary>DELETE FROM t FROM … WHERE …: the rows of t's reference in the FROM list that match.</summary>
@@ -158,7 +155,7 @@ public sealed class SqlEngine : IDisposable
         int target = s[1].Is("FROM") ? 2 : 1;
         int from = SqlRewriter.Find(s, target, x => x.Is("FROM"));
         var rows = Matches(s[target].Name, s, from, new List<Token>(), p, tran);
-        return Apply(rows, "DELETE FROM [" + s[target].Name + "] WHERE rowid = @__id", (row, values) => { });
+        return Apply(rows, "DELETE FROM [" + s[target].Name + "] WHERE rowid = @__id", "@__v");
     }
 
     /// <summary>SELECT ref.rowid, extra… FROM … WHERE … for the target's reference in the FROM list.</summary>
@@ -189,7 +186,8 @@ public sealed class SqlEngine : IDisposable
             .Where(r => r[0] is long id && seen.Add(id)).ToList();
     }
 
-    ResultSet Apply(List<object[]> rows, string sql, Action<object[], Dictionary<string, object>> bind)
+    /// <summary>Runs the statement once a row, in one savepoint: row[0] as @__id, the other values as prefix0, prefix1, ….</summary>
+    ResultSet Apply(List<object[]> rows, string sql, string prefix)
     {
         Run("SAVEPOINT tds_from", null);
         try
@@ -197,7 +195,7 @@ public sealed class SqlEngine : IDisposable
             foreach (var row in rows)
             {
                 var values = new Dictionary<string, object> { ["@__id"] = row[0] };
-                bind(row, values);
+                for (int i = 1; i < row.Length; i++) values[prefix + (i - 1)] = row[i];
                 Run(sql, values);
             }
             Run("RELEASE tds_from", null);
@@ -229,10 +227,7 @@ public sealed class SqlEngine : IDisposable
     {
         string sql = "INSERT INTO [" + BulkTable + "] (" + string.Join(", ", columns.Select(c => "[" + c + "]")) + ") VALUES ("
             + string.Join(", ", columns.Select((c, i) => "@b" + i)) + ")";
-        Apply(rows.Select(r => new object[] { 0L }.Concat(r).ToArray()).ToList(), sql, (row, values) =>
-        {
-            for (int i = 1; i < row.Length; i++) values["@b" + (i - 1)] = row[i];
-        });
+        Apply(rows.Select(r => new object[] { 0L }.Concat(r).ToArray()).ToList(), sql, "@b");
         return rows.Count;
     }
 
