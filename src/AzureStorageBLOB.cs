@@ -35,8 +35,9 @@ namespace WELVAVEX.ActivosFijos
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageError = ex.Message;
                 return false;
             }
         }
@@ -100,8 +101,9 @@ namespace WELVAVEX.ActivosFijos
                     }
                     else
                     {
-                        // A one-byte array, not null, is returned when the blob is missing;
-                        // callers can't tell this apart from a real one-byte file by length alone.
+                        // A missing blob is a failure like the others: the one-byte array, with
+                        // the reason in MessageError.
+                        MessageError = "No existe el archivo " + pFileName;
                         bContent = new byte[1];
                     }
                 }

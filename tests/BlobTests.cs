@@ -28,7 +28,9 @@ public class BlobTests
         Assert.True(blob.UploadBlob("contratos/1.pdf", new MemoryStream(contenido)), blob.MessageError);
         Assert.Equal(contenido, blob.GetBlob("contratos/1.pdf"));
         Assert.True(blob.DeleteBlob("contratos/1.pdf"));
+        Assert.Null(blob.MessageError);
         Assert.Equal(new byte[1], blob.GetBlob("contratos/1.pdf"));
+        Assert.Contains("contratos/1.pdf", blob.MessageError);
     }
 
     [Fact]
@@ -42,10 +44,10 @@ public class BlobTests
 
         var sinContenedor = new AzureStorageBLOB(_h.BlobConnectionString, "");
         Assert.Equal(new byte[1], sinContenedor.GetBlob("a.txt"));
-        Assert.Null(sinContenedor.MessageError);
+        Assert.Equal("Los parámetros para consumir Azure están incompletos.", sinContenedor.MessageError);
         var sinConexion = new AzureStorageBLOB("", "x");
         Assert.Equal(new byte[1], sinConexion.GetBlob("a.txt"));
-        Assert.Null(sinConexion.MessageError);
+        Assert.Equal("Los parámetros para consumir Azure están incompletos.", sinConexion.MessageError);
     }
 
     [Fact]
