@@ -147,10 +147,8 @@ namespace WELVAVEX.ActivosFijos
                     }
                     else
                     {
-                        // A miss is not a query error, so MsgError gets the builder's message
-                        // here, which may be empty.
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        this.MsgError = StrSql.MSG_Error;
+                        this.MsgError = "No se encontró el registro";
                         return false;
                     }
                 }
@@ -326,7 +324,7 @@ namespace WELVAVEX.ActivosFijos
                     else
                     {
                         Metodos.Save_Msg(this, "No se encontró el registro", "ObtenerUltimaFechaCierre");
-                        this.MsgError = StrSql.MSG_Error;
+                        this.MsgError = "No se encontró el registro";
                         return false;
                     }
                 }
@@ -351,11 +349,12 @@ namespace WELVAVEX.ActivosFijos
 
 
         /// <summary>
-        /// Appends one record per row to ColsList without clearing the list, so calling Listar
-        /// again accumulates results.
+        /// Loads one record per row into a new ColsList, so calling Listar again replaces the
+        /// results.
         /// </summary>
         void Record_Load_List()
         {
+            ColsList = new List<TRegAFCierre>();
             foreach (DataRow item in _Data.Tables[0].Rows)
             {
                 TRegAFCierre Reg = new TRegAFCierre();
@@ -397,7 +396,8 @@ namespace WELVAVEX.ActivosFijos
 
         /// <summary>
         /// Runs PL_Consecutivo and returns the first column of its first row, or -1 on failure. The
-        /// result table is also added to _Data, after any table already loaded.
+        /// result table is also added to _Data, after any table already loaded, in place of the
+        /// one an earlier call added.
         /// </summary>
         public int Next_Identity()
         {
@@ -411,6 +411,8 @@ namespace WELVAVEX.ActivosFijos
                 if (StrSql.Execute())
                 {
                     StrSql.Data.TableName = "Consecutivo";
+                    if (this._Data.Tables.Contains("Consecutivo"))
+                        this._Data.Tables.Remove("Consecutivo");
                     this._Data.Tables.Add(StrSql.Data);
                     Result = StrSql.Data.Rows[0].Field<int>(0);
                 }

@@ -36,13 +36,13 @@ namespace WELVAVEX.ActivosFijos
 
 
         /// <summary>
-        /// Lists a company's classes ordered by description. Results are appended to ColsList and
-        /// the same list is returned, so repeated calls accumulate rows. On a failed query it
-        /// returns whatever was already in the list.
+        /// Lists a company's classes ordered by description into a new ColsList, which is also
+        /// returned. On a failed query the list is empty and MsgError holds the reason.
         /// </summary>
         public List<TREG_Clase> Lista_Web(ParamFilter pParam) {
 
             List<TREG_Clase> Result = new List<TREG_Clase>();
+            this.ColsList = new List<TREG_Clase>();
             TQuery StrSql = new TQuery(this._Transaccion.Conexion);
             StrSql.Selected(new TField("A", "id_empresa"));
             StrSql.Selected(new TField("A", "id_clase"));
@@ -65,6 +65,11 @@ namespace WELVAVEX.ActivosFijos
                     ItemObject = Record_Col(item);
                     this.ColsList.Add(ItemObject);
                 }
+            }
+            else
+            {
+                Metodos.Save_Msg(this, StrSql.MSG_Error, "Lista_Web");
+                this.MsgError = StrSql.MSG_Error;
             }
            
 
@@ -126,6 +131,7 @@ namespace WELVAVEX.ActivosFijos
 
         void Record_Load_List()
         {
+            ColsList = new List<TREG_Clase>();
             foreach (DataRow item in _Data.Tables[0].Rows)
             {
                 TREG_Clase Reg = new TREG_Clase();
@@ -187,7 +193,7 @@ namespace WELVAVEX.ActivosFijos
                     else
                     {
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        this.MsgError = StrSql.MSG_Error;
+                        this.MsgError = "No se encontró el registro";
                         return false;
                     }
                 }

@@ -29,13 +29,13 @@ namespace WELVAVEX.ActivosFijos
         #endregion
 
         /// <summary>
-        /// Filters by Cols.Empresa and Cols.Area, so set both before calling. Rows are appended to
-        /// ColsList, which is also the list returned, so rows from earlier calls on the same
-        /// instance stay in it.
+        /// Filters by Cols.Empresa and Cols.Area, so set both before calling. Rows go into a new
+        /// ColsList, which is also the list returned.
         /// </summary>
         public List<TREG_DepartamentoActivo> Lista_Web()
         {
             List<TREG_DepartamentoActivo> ret = new List<TREG_DepartamentoActivo>();
+            ColsList = new List<TREG_DepartamentoActivo>();
             TQuery Qry = new TQuery(_Transaccion.Conexion);
             //-SELECT
             Qry.Selected(new TField("A","ID"));
@@ -48,7 +48,7 @@ namespace WELVAVEX.ActivosFijos
             Qry.Where(new TField("A", "Area"), OperadoresFiltros.Igual, new TValue(Cols.Area));
             //-Order by 
             Qry.OrdenBy(new TField("A","Descripcion"));
-            // If the query fails to open, nothing is logged and the list comes back unchanged.
+            // If the query fails to open, the failure is logged and the list comes back empty.
             if (Qry.Open())
             {
                 foreach (DataRow Row in Qry.Data.Rows)
@@ -59,6 +59,11 @@ namespace WELVAVEX.ActivosFijos
                     Reg = Record_Col(Row);
                     ColsList.Add(Reg);
                 }
+            }
+            else
+            {
+                Metodos.Save_Msg(this, Qry.MSG_Error, "Lista_Web");
+                MsgError = Qry.MSG_Error;
             }
             return ColsList;
         }
@@ -118,10 +123,11 @@ namespace WELVAVEX.ActivosFijos
             }
         }
         /// <summary>
-        /// Appends one record per row of the first table in _Data. ColsList is not cleared first.
+        /// Loads one record per row of the first table in _Data into a new ColsList.
         /// </summary>
         private void Record_Load_List()
         {
+            ColsList = new List<TREG_DepartamentoActivo>();
             foreach (DataRow Row in _Data.Tables[0].Rows)
             {
                 TREG_DepartamentoActivo Reg = new TREG_DepartamentoActivo();
@@ -184,10 +190,8 @@ namespace WELVAVEX.ActivosFijos
                     }
                     else
                     {
-                        // The logged text and MsgError differ here: the log gets a fixed message,
-                        // and MsgError gets whatever the query reported.
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        MsgError = Qry.MSG_Error;
+                        MsgError = "No se encontró el registro";
                         return false;
                     }
 

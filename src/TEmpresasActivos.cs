@@ -49,18 +49,16 @@ namespace WELVAVEX.ActivosFijos
             {
                 if (Qry.RowCount > 0)
                 {
-                    // The direct casts need non-null values. A DBNull in any of these columns
-                    // throws InvalidCastException, and this method has no catch. Fax is selected
-                    // but not mapped.
+                    // Field maps a DBNull text column to null. Fax is selected but not mapped.
                     ret = (from D in Qry.Data.AsEnumerable()
                                select new TRegEmpresasActivos()
                                {
-                                   Id = (int)D["Id"],
-                                   Nombre = (string)D["Nombre"],
-                                   Direccion = (string)D["Direccion"],
-                                   Cedula_juridica = (string)D["Cedula_juridica"],
-                                   Email = (string)D["Email"],
-                                   Telefono = (string)D["Telefono"]
+                                   Id = D.Field<int>("Id"),
+                                   Nombre = D.Field<string>("Nombre"),
+                                   Direccion = D.Field<string>("Direccion"),
+                                   Cedula_juridica = D.Field<string>("Cedula_juridica"),
+                                   Email = D.Field<string>("Email"),
+                                   Telefono = D.Field<string>("Telefono")
                                }).ToList();
                 }
             }

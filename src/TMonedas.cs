@@ -30,12 +30,12 @@ namespace WELVAVEX.ActivosFijos
 
         /// <summary>
         /// An empty or null pParam.Nombre applies no filter, so every currency is returned. Rows
-        /// are appended to ColsList, which is also the list returned, so earlier results persist
-        /// across calls.
+        /// go into a new ColsList, which is also the list returned.
         /// </summary>
         public List<TREG_Monedas> Lista_Web(ParamFilter pParam)
         {
             List<TREG_Monedas> ret = new List<TREG_Monedas>();
+            ColsList = new List<TREG_Monedas>();
             TQuery Qry = new TQuery(_Transaccion.Conexion);
             //-SELECT
             Qry.Selected(new TField("A", "ID"));
@@ -54,7 +54,7 @@ namespace WELVAVEX.ActivosFijos
 
             //-Order by 
             Qry.OrdenBy(new TField("A", "Nombre"));
-            // If the query fails to open, nothing is logged and MsgError is left unchanged.
+            // If the query fails to open, the failure is logged and put in MsgError.
             if (Qry.Open())
             {
                 foreach (DataRow Row in Qry.Data.Rows)
@@ -63,6 +63,11 @@ namespace WELVAVEX.ActivosFijos
                     Reg = Record_Col(Row);
                     ColsList.Add(Reg);
                 }
+            }
+            else
+            {
+                Metodos.Save_Msg(this, Qry.MSG_Error, "Lista_Web");
+                MsgError = Qry.MSG_Error;
             }
             return ColsList;
         }
@@ -122,10 +127,11 @@ namespace WELVAVEX.ActivosFijos
             }
         }
         /// <summary>
-        /// Appends one record per row of the first table in _Data without clearing ColsList.
+        /// Loads one record per row of the first table in _Data into a new ColsList.
         /// </summary>
         private void Record_Load_List()
         {
+            ColsList = new List<TREG_Monedas>();
             foreach (DataRow Row in _Data.Tables[0].Rows)
             {
                 TREG_Monedas Reg = new TREG_Monedas();
@@ -143,15 +149,13 @@ namespace WELVAVEX.ActivosFijos
         }
         /// <summary>
         /// Replaces Cols as a side effect. Field&lt;bool&gt; throws on a null Es_Base, and
-        /// Field&lt;int&gt; throws on a null ID.
+        /// Field&lt;int&gt; throws on a null ID; a null Empresa is mapped as 0.
         /// </summary>
         private TREG_Monedas Record_Col(DataRow pItem)
         {
             Cols = new TREG_Monedas();
             Cols.ID = pItem.Field<int>("ID");
-            // Empresa is selected by the queries but always mapped as 0 rather than read from the
-            // row.
-            Cols.Empresa = 0;
+            Cols.Empresa = pItem.Field<int?>("Empresa") ?? 0;
             Cols.Nombre = pItem.Field<string>("Nombre");
             Cols.Nombre_Corto = pItem.Field<string>("Nombre_Corto");
             Cols.Descripcion = pItem.Field<string>("Descripcion");
@@ -160,8 +164,7 @@ namespace WELVAVEX.ActivosFijos
         }
 
         /// <summary>
-        /// Filters by Cols.Empresa and Cols.ID. Cols.Empresa stays 0 after any row has been mapped,
-        /// so a lookup reusing a loaded record filters on Empresa 0.
+        /// Filters by Cols.Empresa and Cols.ID, so a loaded record can be looked up again.
         /// </summary>
         public bool ListKey()
         {
@@ -194,10 +197,8 @@ namespace WELVAVEX.ActivosFijos
                     }
                     else
                     {
-                        // The log gets a fixed text, while MsgError takes the query's message,
-                        // which may be empty.
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        MsgError = Qry.MSG_Error;
+                        MsgError = "No se encontró el registro";
                         return false;
                     }
 

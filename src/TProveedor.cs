@@ -36,6 +36,7 @@ namespace WELVAVEX.ActivosFijos
         {
             int intNumero = 0;
             List<TREG_Proveedores> ret = new List<TREG_Proveedores>();
+            ColsList = new List<TREG_Proveedores>();
             TQuery Qry = new TQuery(_Transaccion.Conexion);
             //-SELECT
             Qry.Selected(new TField("A", "ID"));
@@ -60,14 +61,18 @@ namespace WELVAVEX.ActivosFijos
             Qry.OrdenBy(new TField("A", "Nombre"));
             if (Qry.Open())
             {
-                // Rows are appended to ColsList, which is also the list returned, so results from
-                // previous calls remain.
+                // Rows go into the new ColsList, which is also the list returned.
                 foreach (DataRow Row in Qry.Data.Rows)
                 {
                     TREG_Proveedores Reg = new TREG_Proveedores();
                     Reg = Record_Col(Row);
                     ColsList.Add(Reg);
                 }
+            }
+            else
+            {
+                Metodos.Save_Msg(this, Qry.MSG_Error, "Lista_Web");
+                MsgError = Qry.MSG_Error;
             }
             return ColsList;
         }
@@ -125,10 +130,11 @@ namespace WELVAVEX.ActivosFijos
             }
         }
         /// <summary>
-        /// Appends one record per row of the first table in _Data without clearing ColsList.
+        /// Loads one record per row of the first table in _Data into a new ColsList.
         /// </summary>
         private void Record_Load_List()
         {
+            ColsList = new List<TREG_Proveedores>();
             foreach (DataRow Row in _Data.Tables[0].Rows)
             {
                 TREG_Proveedores Reg = new TREG_Proveedores();
@@ -190,9 +196,8 @@ namespace WELVAVEX.ActivosFijos
                     }
                     else
                     {
-                        // The log gets a fixed text, while MsgError takes the query's message.
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        MsgError = Qry.MSG_Error;
+                        MsgError = "No se encontró el registro";
                         return false;
                     }
 

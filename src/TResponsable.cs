@@ -23,12 +23,13 @@ namespace WELVAVEX.ActivosFijos
 		}
 
 		/// <summary>
-		/// Builds the list for the web front end. Rows are appended to ColsList, and that same list
+		/// Builds the list for the web front end. Rows go into a new ColsList, and that same list
 		/// is returned, so the caller shares the instance held by this object.
 		/// </summary>
 		public List<TREG_Responsable> Lista_Web(ParamFilter pParam)
 		{
 			List<TREG_Responsable> Lista = new List<TREG_Responsable>();
+			ColsList = new List<TREG_Responsable>();
 			TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 			Query.Selected(new TField("A", "Empresa"));
@@ -62,8 +63,7 @@ namespace WELVAVEX.ActivosFijos
 			Query.OrdenBy(new TField("A", "Empleado"), TipoOrden.Ascending);
 
 
-			// If Open fails, no error is recorded here, and the caller gets whatever ColsList
-			// already holds.
+			// If Open fails, the error is recorded here, and the caller gets an empty ColsList.
 			if (Query.Open())
 			{
 				foreach (System.Data.DataRow Item in Query.Data.Rows)
@@ -72,6 +72,11 @@ namespace WELVAVEX.ActivosFijos
 					Fila = Record_Col(Item);
 					ColsList.Add(Fila);
 				}
+			}
+			else
+			{
+				Mensajes.Metodos.Save_Msg(this, Query.MSG_Error, "Lista_Web");
+				this.MsgError = Query.MSG_Error;
 			}
 
 			return ColsList;
@@ -140,6 +145,7 @@ namespace WELVAVEX.ActivosFijos
 		{
 			// This reads only Tables[0], so it relies on Clear having emptied _Data before the
 			// add.
+			ColsList = new List<TREG_Responsable>();
 			foreach (System.Data.DataRow Item in this._Data.Tables[0].Rows)
 			{
 				TREG_Responsable Fila = new TREG_Responsable();
@@ -210,10 +216,8 @@ namespace WELVAVEX.ActivosFijos
 					}
 					else
 					{
-						// Only the fixed "not found" text goes to Save_Msg. MsgError takes the
-						// query's own message instead.
 						Mensajes.Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-						this.MsgError = Query.MSG_Error;
+						this.MsgError = "No se encontró el registro";
 						return false;
 					}
 

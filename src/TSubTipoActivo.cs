@@ -29,6 +29,7 @@ namespace WELVAVEX.ActivosFijos
 		public List<TREG_SubTipoActivo> Lista_Web()
 		{
 			List<TREG_SubTipoActivo> Lista = new List<TREG_SubTipoActivo>();
+			ColsList = new List<TREG_SubTipoActivo>();
 			TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 			Query.Selected(new TField("A", "id_empresa"));
@@ -43,7 +44,7 @@ namespace WELVAVEX.ActivosFijos
 
 			Query.OrdenBy(new TField("A", "id_sub_tipo"), TipoOrden.Ascending);
 
-			// If Open fails, the method returns ColsList as it stands, with no message recorded.
+			// If Open fails, the method returns an empty ColsList and records the message.
 			if (Query.Open())
 			{
 				foreach (System.Data.DataRow Item in Query.Data.Rows)
@@ -52,6 +53,11 @@ namespace WELVAVEX.ActivosFijos
 					Fila = Record_Col(Item);
 					ColsList.Add(Fila);
 				}
+			}
+			else
+			{
+				Mensajes.Metodos.Save_Msg(this, Query.MSG_Error, "Lista_Web");
+				this.MsgError = Query.MSG_Error;
 			}
 
 			return ColsList;
@@ -115,6 +121,7 @@ namespace WELVAVEX.ActivosFijos
 
 		private void Record_Load_List()
 		{
+			ColsList = new List<TREG_SubTipoActivo>();
 			foreach (System.Data.DataRow Item in this._Data.Tables[0].Rows)
 			{
 				TREG_SubTipoActivo Fila = new TREG_SubTipoActivo();
@@ -179,9 +186,8 @@ namespace WELVAVEX.ActivosFijos
 					}
 					else
 					{
-						// The logged text is fixed, while MsgError gets Query.MSG_Error.
 						Mensajes.Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-						this.MsgError = Query.MSG_Error;
+						this.MsgError = "No se encontró el registro";
 						return false;
 					}
 

@@ -28,6 +28,7 @@ namespace WELVAVEX.ActivosFijos
 		public List<TREG_TipoActivo> Lista_Web()
 		{
 			List<TREG_TipoActivo> Lista = new List<TREG_TipoActivo>();
+			ColsList = new List<TREG_TipoActivo>();
 			TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 			Query.Selected(new TField("A", "Id_Empresa"));
@@ -42,7 +43,7 @@ namespace WELVAVEX.ActivosFijos
 
 			Query.OrdenBy(new TField("A", "Id_Tipo"), TipoOrden.Ascending);
 
-			// When Open fails, ColsList is returned unchanged and nothing is logged.
+			// When Open fails, ColsList is returned empty and the failure is logged.
 			if (Query.Open())
 			{
 				foreach (System.Data.DataRow Item in Query.Data.Rows)
@@ -51,6 +52,11 @@ namespace WELVAVEX.ActivosFijos
 					Fila = Record_Col(Item);
 					ColsList.Add(Fila);
 				}
+			}
+			else
+			{
+				Mensajes.Metodos.Save_Msg(this, Query.MSG_Error, "Lista_Web");
+				this.MsgError = Query.MSG_Error;
 			}
 
 			return ColsList;
@@ -113,6 +119,7 @@ namespace WELVAVEX.ActivosFijos
 
 		private void Record_Load_List()
 		{
+			ColsList = new List<TREG_TipoActivo>();
 			foreach (System.Data.DataRow Item in this._Data.Tables[0].Rows)
 			{
 				TREG_TipoActivo Fila = new TREG_TipoActivo();
@@ -179,10 +186,8 @@ namespace WELVAVEX.ActivosFijos
 					}
 					else
 					{
-						// Save_Msg gets the fixed "not found" text, and MsgError gets the query's
-						// message.
 						Mensajes.Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-						this.MsgError = Query.MSG_Error;
+						this.MsgError = "No se encontró el registro";
 						return false;
 					}
 

@@ -16,8 +16,9 @@ public class CatalogosTests
         int e = Hosts.NuevaEmpresa();
         _h.Insertar("AF_Clases", "id_empresa, id_clase, des_clase", e, 1, "Vehiculos");
         _h.Insertar("AF_Clases", "id_empresa, id_clase, des_clase", e, 2, "Equipo de computo");
-        Assert.Equal(new[] { "Equipo de computo", "Vehiculos" }, new TClases(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e }).Select(c => c.des_clase));
-        Assert.Equal(new[] { "Vehiculos" }, new TClases(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e, Nombre = "HICU" }).Select(c => c.des_clase));
+        var clases = new TClases(_h.Conexion());
+        Assert.Equal(new[] { "Equipo de computo", "Vehiculos" }, clases.Lista_Web(new ParamFilter { Empresa = e }).Select(c => c.des_clase));
+        Assert.Equal(new[] { "Vehiculos" }, clases.Lista_Web(new ParamFilter { Empresa = e, Nombre = "HICU" }).Select(c => c.des_clase));
 
         var porId = new TClases(_h.Conexion());
         Assert.True(porId.Listar(new ParamFilter { Id = 2 }));
@@ -42,6 +43,8 @@ public class CatalogosTests
         var tipos = new TTipoActivo(_h.Conexion());
         tipos.Cols = new TREG_TipoActivo { Id_Empresa = e, Id_Clase = 1 };
         Assert.Equal(new[] { "Sedan", "Pickup" }, tipos.Lista_Web().Select(t => t.Des_tipo));
+        tipos.Cols = new TREG_TipoActivo { Id_Empresa = e, Id_Clase = 2 };
+        Assert.Equal(new[] { "Laptop" }, tipos.Lista_Web().Select(t => t.Des_tipo));
         var todos = new TTipoActivo(_h.Conexion());
         Assert.True(todos.Listar(new ParamFilter { Empresa = e }));
         Assert.Equal(3, todos.ColsList.Count);
@@ -57,12 +60,15 @@ public class CatalogosTests
         int e = Hosts.NuevaEmpresa();
         _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 1, 2, "Doble cabina");
         _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 2, 2, "Sencilla");
+        _h.Insertar("AF_Sub_Tipos", "id_empresa, id_sub_tipo, id_tipo, des_subtipo", e, 3, 4, "Portatil");
         var subtipos = new TSubTipoActivo(_h.Conexion());
         subtipos.Cols = new TREG_SubTipoActivo { id_empresa = e, id_tipo = 2 };
         Assert.Equal(new[] { "Doble cabina", "Sencilla" }, subtipos.Lista_Web().Select(s => s.des_subtipo));
+        subtipos.Cols = new TREG_SubTipoActivo { id_empresa = e, id_tipo = 4 };
+        Assert.Equal(new[] { "Portatil" }, subtipos.Lista_Web().Select(s => s.des_subtipo));
         var lista = new TSubTipoActivo(_h.Conexion());
         Assert.True(lista.Listar(new ParamFilter { Empresa = e }));
-        Assert.Equal(2, lista.ColsList.Count);
+        Assert.Equal(3, lista.ColsList.Count);
         var subtipo = new TSubTipoActivo(_h.Conexion());
         subtipo.Cols = new TREG_SubTipoActivo { id_empresa = e, id_sub_tipo = 2 };
         Assert.True(subtipo.ListKey());
@@ -94,6 +100,8 @@ public class CatalogosTests
         var deptos = new TDepartamentos(_h.Conexion());
         deptos.Cols = new TREG_DepartamentoActivo { Empresa = e, Area = e * 10 + 1 };
         Assert.Equal(new[] { "Ensamble", "Mantenimiento" }, deptos.Lista_Web().Select(d => d.Descripcion));
+        deptos.Cols = new TREG_DepartamentoActivo { Empresa = e, Area = e * 10 + 2 };
+        Assert.Equal(new[] { "Bodega" }, deptos.Lista_Web().Select(d => d.Descripcion));
         var porId = new TDepartamentos(_h.Conexion());
         Assert.True(porId.Listar(new ParamFilter { Id = e * 10 + 2 }));
         Assert.Equal("Ensamble", Assert.Single(porId.ColsList).Descripcion);
@@ -108,9 +116,11 @@ public class CatalogosTests
     {
         int a = Hosts.NuevaEmpresa(), b = Hosts.NuevaEmpresa();
         _h.Insertar("Empresas", "ID, Nombre, Cedula_Juridica, Telefono, Fax, Direccion, EMail", a, "Alfa SA", "3-101-" + a, "2222", "", "San Jose", "a@alfa");
-        _h.Insertar("Empresas", "ID, Nombre, Cedula_Juridica, Telefono, Fax, Direccion, EMail", b, "Beta SA", "3-101-" + b, "3333", "", "Heredia", "b@beta");
+        _h.Insertar("Empresas", "ID, Nombre, Cedula_Juridica, Telefono, Fax, Direccion, EMail", b, "Beta SA", "3-101-" + b, null, null, null, null);
         var empresas = new TEmpresasActivos(_h.Conexion());
-        Assert.Contains(empresas.Empresa_Lista(new ParamFilter()), x => x.Id == a && x.Email == "a@alfa");
+        var todas = empresas.Empresa_Lista(new ParamFilter());
+        Assert.Contains(todas, x => x.Id == a && x.Email == "a@alfa");
+        Assert.Contains(todas, x => x.Id == b && x.Email == null && x.Telefono == null);
         Assert.Equal("Alfa SA", empresas.ListKey(a).Nombre);
         Assert.Equal("Beta SA", empresas.ListKey(b).Nombre);
         Assert.Equal(a, empresas.Consultar_X_Cedula("3-101-" + a).Id);
@@ -124,8 +134,10 @@ public class CatalogosTests
         int e = Hosts.NuevaEmpresa();
         _h.Insertar("Monedas", "ID, Empresa, Nombre, Nombre_Corto, Descripcion, Es_Base", e, e, "Colon " + e, "CRC", "Colones", true);
         _h.Insertar("Monedas", "ID, Empresa, Nombre, Nombre_Corto, Descripcion, Es_Base", e + 1000, e, "Dolar " + e, "USD", "Dolares", false);
-        var lista = new TMonedas(_h.Conexion()).Lista_Web(new ParamFilter { Nombre = "lar " + e });
-        Assert.Equal("USD", Assert.Single(lista).Nombre_Corto);
+        var monedas = new TMonedas(_h.Conexion());
+        Assert.Equal("CRC", Assert.Single(monedas.Lista_Web(new ParamFilter { Nombre = "lon " + e })).Nombre_Corto);
+        var dolar = Assert.Single(monedas.Lista_Web(new ParamFilter { Nombre = "lar " + e }));
+        Assert.Equal("USD", dolar.Nombre_Corto);
         var porId = new TMonedas(_h.Conexion());
         Assert.True(porId.Listar(new ParamFilter { Id = e }));
         Assert.True(Assert.Single(porId.ColsList).EsBase);
@@ -133,6 +145,8 @@ public class CatalogosTests
         clave.Cols = new TREG_Monedas { Empresa = e, ID = e + 1000 };
         Assert.True(clave.ListKey());
         Assert.Equal(("Dolares", false), (clave.Cols.Descripcion, clave.Cols.EsBase));
+        clave.Cols = dolar;
+        Assert.True(clave.ListKey(), clave.MsgError);
     }
 
     [Fact]
@@ -142,9 +156,10 @@ public class CatalogosTests
         _h.Insertar("cxp_proveedores", "ID, Empresa, Nombre, Cedula", 42, e, "Arrendadora 7 Mares", "1-1");
         _h.Insertar("cxp_proveedores", "ID, Empresa, Nombre, Cedula", 7, e, "Leasing Total", "1-2");
         _h.Insertar("cxp_proveedores", "ID, Empresa, Nombre, Cedula", 8, Hosts.NuevaEmpresa(), "Otra Arrendadora", "1-3");
-        Assert.Equal("Leasing Total", Assert.Single(new TProveedor(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e, Nombre = "7" })).Nombre);
-        Assert.Equal(42, Assert.Single(new TProveedor(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e, Nombre = "arrend" })).ID);
-        Assert.Equal(2, new TProveedor(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e }).Count);
+        var proveedores = new TProveedor(_h.Conexion());
+        Assert.Equal("Leasing Total", Assert.Single(proveedores.Lista_Web(new ParamFilter { Empresa = e, Nombre = "7" })).Nombre);
+        Assert.Equal(42, Assert.Single(proveedores.Lista_Web(new ParamFilter { Empresa = e, Nombre = "arrend" })).ID);
+        Assert.Equal(2, proveedores.Lista_Web(new ParamFilter { Empresa = e }).Count);
 
         var porId = new TProveedor(_h.Conexion());
         Assert.True(porId.Listar(new ParamFilter { Id = 42 }));
@@ -162,10 +177,11 @@ public class CatalogosTests
         _h.Insertar("pl_empleados", "Empresa, Empleado, Nombre, Apellido1, Apellido2, Estado", e, 2, "Luis", "Mora", "Ruiz", "I");
         _h.Insertar("pl_empleados", "Empresa, Empleado, Nombre, Apellido1, Apellido2, Estado", otra, 3, "Rita", "Ruiz", "Vega", "A");
 
-        var ruiz = new TResponsable(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e, Nombre = "ruiz" });
+        var responsables = new TResponsable(_h.Conexion());
+        var ruiz = responsables.Lista_Web(new ParamFilter { Empresa = e, Nombre = "ruiz" });
         Assert.Equal(new[] { 1, 2 }, ruiz.Select(r => r.Responsable_empleado));
         Assert.Equal("Ana Ruiz Soto", ruiz[0].Responsable_Nombre);
-        var activos = new TResponsable(_h.Conexion()).Lista_Web(new ParamFilter { Empresa = e, Nombre = "ruiz", SoloActivos = true });
+        var activos = responsables.Lista_Web(new ParamFilter { Empresa = e, Nombre = "ruiz", SoloActivos = true });
         Assert.Equal(1, Assert.Single(activos).Responsable_empleado);
 
         var lista = new TResponsable(_h.Conexion());

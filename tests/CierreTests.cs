@@ -97,7 +97,9 @@ public class CierreTests
     [Fact]
     public void NextIdentity_CountsUpFromTheStoredProcedure()
     {
-        Assert.Equal(1, new TAFCierre(_h.Conexion()).Next_Identity());
+        var consecutivo = new TAFCierre(_h.Conexion());
+        Assert.Equal(1, consecutivo.Next_Identity());
         Assert.Equal(2, new TAFCierre(_h.Conexion()).Next_Identity());
+        Assert.Equal(3, consecutivo.Next_Identity());
     }
 }
