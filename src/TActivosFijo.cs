@@ -66,6 +66,7 @@ namespace WELVAVEX.ActivosFijos
                 I.Into("Serie", new TValue(Cols.Serie));
                 I.Into("icono", new TValue(Cols.icono));
                 I.Into("Num_Factura", new TValue(Cols.Num_Factura));
+                I.Into("tipo_pago", new TValue(Cols.tipo_pago));
                 // TGetDate takes the server's current date, so every date column written here gets
                 // the time of the insert.
                 I.Into("fecha_compra", new TGetDate());
@@ -201,8 +202,8 @@ namespace WELVAVEX.ActivosFijos
                     if(Q.RowCount > 0)
                     {
                         _Eof = false;
-                        // Clears the base buffer before table 0 is replaced. ColsList itself is
-                        // not cleared here, so new rows are appended to whatever it already holds.
+                        // Clears the base buffer before table 0 is replaced; Record_Load_List starts
+                        // ColsList anew.
                         Clear();
                         _Data.Tables.Add(Q.Data);
                         Record_Load_List();
@@ -234,11 +235,11 @@ namespace WELVAVEX.ActivosFijos
 
         #region List_Listas
         /// <summary>
-        /// Turns every row of table 0 into a record, in the query's order, and appends it to
-        /// ColsList.
+        /// Turns every row of table 0 into a record, in the query's order, into a new ColsList.
         /// </summary>
         private void Record_Load_List()
         {
+            ColsList = new List<TREG_ActivosFijos>();
             foreach (DataRow Item in _Data.Tables[0].Rows)
             {
                 TREG_ActivosFijos Reg = new TREG_ActivosFijos();
@@ -453,7 +454,7 @@ namespace WELVAVEX.ActivosFijos
                     else
                     {
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        MsgError = Q.MSG_Error;
+                        MsgError = "No se encontró el registro";
                         return false;
                     }
                 }
@@ -554,7 +555,7 @@ namespace WELVAVEX.ActivosFijos
                     else
                     {
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        MsgError = Q.MSG_Error;
+                        MsgError = "No se encontró el registro";
                         return false;
                     }
                 }

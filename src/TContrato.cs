@@ -8,8 +8,8 @@ using System.Linq;
 namespace WELVAVEX.ActivosFijos
 {
     /// <summary>
-    /// Data-access object for AF_Contratos. Cols holds the current contract and ColsList collects
-    /// contracts across list calls. File links for contracts and assets share the
+    /// Data-access object for AF_Contratos. Cols holds the current contract and ColsList the
+    /// contracts of the last list call. File links for contracts and assets share the
     /// AF_Activos_Imagenes table.
     /// </summary>
     public class TContrato : TManagerTable
@@ -73,10 +73,10 @@ namespace WELVAVEX.ActivosFijos
                     MsgError = Insert.MSG_Error;
                     Result = false;
                 }
-                // Takes the table's next identity value and subtracts one. For example, a next
-                // identity of 58 gives Contrato_id 57. This runs after Execute whatever its
-                // result, so callers should check the return value before using Contrato_id.
-                Cols.Contrato_id = GetNext_Identity("AF_Contratos", "Contrato_id") - 1;  
+                // The identity the database gave this insert, read back in the same batch, so
+                // another session's insert cannot take its place. It is 0 when the insert failed,
+                // so callers should check the return value before using Contrato_id.
+                Cols.Contrato_id = Insert.Identity;
 
                 return Result;
             }
@@ -211,11 +211,12 @@ namespace WELVAVEX.ActivosFijos
         }
 
         /// <summary>
-        /// Maps every row of Tables[0] into ColsList. Record_Col also overwrites Cols, so after the
-        /// loop Cols holds the last row.
+        /// Maps every row of Tables[0] into a new ColsList. Record_Col also overwrites Cols, so
+        /// after the loop Cols holds the last row.
         /// </summary>
         private void Record_Load_List()
         {
+            ColsList = new List<TREG_Contratos>();
             foreach (DataRow Item in _Data.Tables[0].Rows)
             {
                 TREG_Contratos Cols = new TREG_Contratos();
@@ -301,7 +302,7 @@ namespace WELVAVEX.ActivosFijos
             ColsDetalle.fecha_ult_reva = pItem.Field<DateTime>("fecha_ult_reva");
             ColsDetalle.Fecha_Vent_Liq = new DateTime(1900, 1, 1);
             ColsDetalle.moneda = pItem.Field<int>("moneda");
-            ColsDetalle.val_compra_moneda = pItem.Field<double>("Valor_Rescate");
+            ColsDetalle.val_compra_moneda = pItem.Field<double>("val_compra_moneda");
             ColsDetalle.valor_compra = pItem.Field<double>("valor_compra");
             ColsDetalle.valor_actual = pItem.Field<double>("valor_actual");
             ColsDetalle.Valor_Vent_Liq = pItem.Field<double>("Valor_Vent_Liq");
@@ -475,8 +476,9 @@ namespace WELVAVEX.ActivosFijos
                         Query.Data.TableName = "Detalle";
                         _Data.Tables.Add(Query.Data);
                         
-                        // Rows are appended to ColsListDetalle, which is not emptied here.
-                        // Cols.Detalle is given that same list object.
+                        // ColsListDetalle starts anew for this contract, and Cols.Detalle is given
+                        // that same list object.
+                        ColsListDetalle = new List<TREG_Contratos_Detalle>();
                         foreach (DataRow Item in Query.Data.Rows)
                         {
                             TREG_Contratos_Detalle Item2 = new TREG_Contratos_Detalle();
@@ -573,8 +575,7 @@ namespace WELVAVEX.ActivosFijos
                     else
                     {
                         Metodos.Save_Msg(this, "No se encontró el registro", "ListKey");
-                        // The log records "not found", but MsgError takes the query's error text.
-                        MsgError = Query.MSG_Error;
+                        MsgError = "No se encontró el registro";
                         return false;
                     }
                 }
@@ -594,8 +595,8 @@ namespace WELVAVEX.ActivosFijos
         }
 
         /// <summary>
-        /// Deletes every AF_Contratos row whose Numero_Contrato equals Cols.Numero_Contrato. No
-        /// company or Contrato_id condition is applied.
+        /// Deletes the AF_Contratos rows of Cols.Empresa whose Numero_Contrato equals
+        /// Cols.Numero_Contrato. No Contrato_id condition is applied.
         /// </summary>
         public bool Eliminar()
         {
@@ -604,6 +605,10 @@ namespace WELVAVEX.ActivosFijos
                 bool Result = true;
                 TDelete Delete = new TDelete(_Transaccion.Conexion);
                 Delete.Table = "AF_Contratos";
+                Delete.Where(
+                new TField("Empresa"),
+                OperadoresFiltros.IgualQue,
+                new TValue(Cols.Empresa));
                 Delete.Where(
                 new TField("Numero_Contrato"),
                 OperadoresFiltros.IgualQue,
@@ -625,8 +630,8 @@ namespace WELVAVEX.ActivosFijos
         }
 
         /// <summary>
-        /// Updates the row matched by Cols.Numero_Contrato. Because the number is also the key, it
-        /// cannot be changed this way. Empresa and Contrato_id are not updated.
+        /// Updates the row matched by Cols.Empresa and Cols.Numero_Contrato. Because the number is
+        /// also the key, it cannot be changed this way. Empresa and Contrato_id are not updated.
         /// </summary>
         public bool Modificar()
         {
@@ -652,8 +657,12 @@ namespace WELVAVEX.ActivosFijos
                 Update.SetValue("Moneda", new TValue(Cols.Moneda));
 
 
-                // The key is Numero_Contrato alone, so every company's row with that number
-                // receives these values.
+                // The key is the company and Numero_Contrato, so another company's contract with
+                // the same number keeps its values.
+                Update.Where(
+                new TField("Empresa"),
+                OperadoresFiltros.IgualQue,
+                new TValue(Cols.Empresa));
                 Update.Where(
                 new TField("Numero_Contrato"),
                 OperadoresFiltros.IgualQue,
@@ -676,13 +685,14 @@ namespace WELVAVEX.ActivosFijos
 
         /// <summary>
         /// Lists all contracts of one company, ordered by Contrato_id, with the same joins as
-        /// ListKey. It has no try/catch, so exceptions reach the caller. Results are appended to
-        /// ColsList, which is also returned. If the query fails, the list comes back unchanged and
-        /// no error is recorded.
+        /// ListKey. It has no try/catch, so exceptions reach the caller. Results go into a new
+        /// ColsList, which is also returned. If the query fails, the list comes back empty and the
+        /// error is recorded.
         /// </summary>
         public List<TREG_Contratos> Lista_Web(int pEmp_Id)
         {
             List<TREG_Contratos> Lista = new List<TREG_Contratos>();
+            ColsList = new List<TREG_Contratos>();
             TQuery Query = new TQuery(_Transaccion.Conexion);
 
             Query.Selected(new TField("A", "Empresa"));
@@ -723,6 +733,11 @@ namespace WELVAVEX.ActivosFijos
                     Cols = Record_Col(Item);
                     ColsList.Add(Cols);
                 }
+            }
+            else
+            {
+                Metodos.Save_Msg(this, Query.MSG_Error, "Lista_Web");
+                MsgError = Query.MSG_Error;
             }
             return ColsList;
         }

@@ -389,13 +389,10 @@ namespace WELVAVEX.ActivosFijos
                 TJoin lJclase = new TJoin(TTipoJoin.Left, "af_clases", "C");
                 lJclase.Where(new TField("T", "id_empresa"), OperadoresFiltros.Igual, new TField("C", "id_empresa"))
                 .Where(new TField("T", "Clase"), OperadoresFiltros.Igual, new TField("C", "des_clase"));
-                // From this step on the checks name Temp_Contrato_Detalle directly instead of
-                // using pTabla. The method only validates correctly when pTabla is that name,
-                // which Validacion_Masiva always passes.
-                lUpd.Table = "Temp_Contrato_Detalle";
+                lUpd.Table = pTabla;
                 lUpd.SetValue("MsgError", new TConcat(new TValue("La clase indicada para el código del Activo"), new TConcat(new TField("T", "Num_Activo"), new TValue("no es válida"), " "), " "))
                 .SetValue("Error", new TValue(1));
-                lUpd.From(new TFrom("Temp_Contrato_Detalle", "T"))
+                lUpd.From(new TFrom(pTabla, "T"))
                 .From(lJclase)
                     .Where(new TField("C", "des_clase"), OperadoresFiltros.Is, null);
                 if (!lUpd.Execute())
@@ -407,10 +404,10 @@ namespace WELVAVEX.ActivosFijos
                 TJoin lJTipo = new TJoin(TTipoJoin.Left, "af_tipos", "TI");
                 lJTipo.Where(new TField("TI", "Id_Empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                 .Where(new TField("TI", "Des_Tipo"), OperadoresFiltros.Igual, new TField("T", "Tipo"));
-                lUpd.Table = "Temp_Contrato_Detalle";
+                lUpd.Table = pTabla;
                 lUpd.SetValue("MsgError", new TConcat(new TValue("El tipo indicado para el código del Activo"), new TConcat(new TField("T", "Num_Activo"), new TValue("no es válido"), " "), " "))
                 .SetValue("Error", new TValue(1));
-                lUpd.From(new TFrom("Temp_Contrato_Detalle", "T"))
+                lUpd.From(new TFrom(pTabla, "T"))
                 .From(lJTipo)
                     .Where(new TField("TI", "Des_Tipo"), OperadoresFiltros.Is, null)
                     .Where(new TField("T", "Error"), OperadoresFiltros.Igual, new TValue(0));
@@ -423,10 +420,10 @@ namespace WELVAVEX.ActivosFijos
                 TJoin lJSubTipo = new TJoin(TTipoJoin.Left, "AF_Sub_Tipos", "S");
                 lJSubTipo.Where(new TField("S", "id_empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                 .Where(new TField("S", "des_subtipo"), OperadoresFiltros.Igual, new TField("T", "Subtipo"));
-                lUpd.Table = "Temp_Contrato_Detalle";
+                lUpd.Table = pTabla;
                 lUpd.SetValue("MsgError", new TConcat(new TValue("El subtitpo indicado para el código del Activo"), new TConcat(new TField("T", "Num_Activo"), new TValue("no es válido"), " "), " "))
                 .SetValue("Error", new TValue(1));
-                lUpd.From(new TFrom("Temp_Contrato_Detalle", "T"))
+                lUpd.From(new TFrom(pTabla, "T"))
                 .From(lJSubTipo)
                     .Where(new TField("s", "des_subtipo"), OperadoresFiltros.Is, null)
                     .Where(new TField("T", "Error"), OperadoresFiltros.Igual, new TValue(0));
@@ -440,10 +437,10 @@ namespace WELVAVEX.ActivosFijos
                 // Areas are matched by description only, with no company filter, so an area of any
                 // company satisfies this check.
                 lJarea.Where(new TField("AR", "Descripcion"), OperadoresFiltros.Igual, new TField("T", "Area"));
-                lUpd.Table = "Temp_Contrato_Detalle";
+                lUpd.Table = pTabla;
                 lUpd.SetValue("MsgError", new TConcat(new TValue("El área indicada para el código del Activo"), new TConcat(new TField("T", "Num_Activo"), new TValue("no es válido"), " "), " "))
                 .SetValue("Error", new TValue(1));
-                lUpd.From(new TFrom("Temp_Contrato_Detalle", "T"))
+                lUpd.From(new TFrom(pTabla, "T"))
                 .From(lJarea)
                     .Where(new TField("AR", "Descripcion"), OperadoresFiltros.Is, null)
                     .Where(new TField("T", "Error"), OperadoresFiltros.Igual, new TValue(0));
@@ -456,10 +453,10 @@ namespace WELVAVEX.ActivosFijos
                 TJoin lJdepto = new TJoin(TTipoJoin.Left, "pl_departamentos", "D");
                 lJdepto.Where(new TField("D", "Empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                 .Where(new TField("D", "Descripcion"), OperadoresFiltros.Igual, new TField("T", "Departamento"));
-                lUpd.Table = "Temp_Contrato_Detalle";
+                lUpd.Table = pTabla;
                 lUpd.SetValue("MsgError", new TConcat(new TValue("El departamento indicado para el código del Activo"), new TConcat(new TField("T", "Num_Activo"), new TValue("no es válido"), " "), " "))
                 .SetValue("Error", new TValue(1));
-                lUpd.From(new TFrom("Temp_Contrato_Detalle", "T"))
+                lUpd.From(new TFrom(pTabla, "T"))
                 .From(lJdepto)
                     .Where(new TField("D", "Descripcion"), OperadoresFiltros.Is, null)
                     .Where(new TField("T", "Error"), OperadoresFiltros.Igual, new TValue(0));
@@ -476,10 +473,10 @@ namespace WELVAVEX.ActivosFijos
                 lJresponsable.Where(new TField("E", "Empresa"), OperadoresFiltros.Igual, new TField("T", "id_empresa"))
                 .Where(new TField("E", "Estado"), OperadoresFiltros.Igual, new TValue("A"))
                 .Where(new TConcat(new TTrim(new TField("E", "Apellido1")), new TConcat(new TTrim(new TField("E", "Apellido2")), new TTrim(new TField("E", "Nombre")), " "), " "), OperadoresFiltros.Igual, new TField("T", "Responsable"));
-                lUpd.Table = "Temp_Contrato_Detalle";
+                lUpd.Table = pTabla;
                 lUpd.SetValue("MsgError", new TConcat(new TValue("El Responsable indicado para el código del Activo"), new TConcat(new TField("T", "Num_Activo"), new TValue("no es válido"), " "), " "))
                 .SetValue("Error", new TValue(1));
-                lUpd.From(new TFrom("Temp_Contrato_Detalle", "T"))
+                lUpd.From(new TFrom(pTabla, "T"))
                 .From(lJresponsable)
                     .Where(new TField("E", "Nombre"), OperadoresFiltros.Is, null)
                     .Where(new TField("T", "Error"), OperadoresFiltros.Igual, new TValue(0));
@@ -501,7 +498,10 @@ namespace WELVAVEX.ActivosFijos
                     base._Eof = false;
                     lQuery.Data.TableName = "Errores";
                     // The caller finds the invalid rows in _Data under the table name "Errores".
-                    // An empty table means every row passed.
+                    // An empty table means every row passed. The table of an earlier load on this
+                    // manager gives way to this one.
+                    if (base._Data.Tables.Contains("Errores"))
+                        base._Data.Tables.Remove("Errores");
                     base._Data.Tables.Add(lQuery.Data);
                 }
                 else
@@ -765,7 +765,7 @@ namespace WELVAVEX.ActivosFijos
                     .SetValue("id_responsable", new TField("E", "Empleado"));
 
                 lUpdate.From(new TFrom("AF_Activos", "A"))
-                    .From(new TFrom("Temp_Contrato_Detalle", "T"));
+                    .From(new TFrom(pTabla, "T"));
                 lUpdate.From(lJclase);
                 lUpdate.From(lJTipo);
                 lUpdate.From(lJSubTipo);
@@ -824,7 +824,9 @@ namespace WELVAVEX.ActivosFijos
                 Cols.Quien_Modifico = pUsuario;
 
 
-                _Tabla = "Temp_Contrato_Detalle";
+                // Each load has a work table of its own, so loads that run at the same time
+                // neither collide on its name nor drop each other's.
+                _Tabla = "Temp_Contrato_Detalle_" + Guid.NewGuid().ToString("N");
                 if (!Validacion_Errores_Masiva(pDsContratos, _Tabla, pAccion))
                 {
                     EliminarTablaTemporal(_Tabla);
@@ -898,6 +900,7 @@ namespace WELVAVEX.ActivosFijos
             }
             catch (Exception ex)
             {
+                lError = false;
                 base._Transaccion.RollBack();
                 EliminarTablaTemporal(_Tabla);
                 base.MsgError = ex.Message;

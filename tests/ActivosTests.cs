@@ -16,7 +16,7 @@ public class ActivosTests
     {
         Num_Activo = Interlocked.Increment(ref _numero), Num_Anterior = anterior, id_empresa = empresa, id_clase = 1, id_tipo = 1, id_sub_tipo = 2,
         Descripcion = descripcion, id_departamento = empresa * 10 + 1, Deprecia = true, Tipo_Deprecia = 1, Tiempo_Deprecia = 60,
-        Tiempo_Restante = 60, Valor_Rescate = 100.5, Marca = "Toyota", Modelo = "Hilux", Serie = "S-1", moneda = 1, valor_compra = 25000,
+        Tiempo_Restante = 60, Valor_Rescate = 100.5, Marca = "Toyota", Modelo = "Hilux", Serie = "S-1", tipo_pago = 2, moneda = 1, valor_compra = 25000,
         valor_actual = 25000, estado = "A", observacion = "nuevo", proveedor = "7", responsable = "Ana Ruiz Soto", Quien_Creo = "ana",
         Usuario_Modifica = "ana", Contrato_id = 0
     };
@@ -46,7 +46,7 @@ public class ActivosTests
         Assert.True(clave.ListKey(), clave.MsgError);
         Assert.Equal(("Vehiculos", "Pickup", "Doble cabina", "Flotilla"), (clave.Cols.ClaseDescripcion, clave.Cols.TipoDescripcion, clave.Cols.SubTipoDescripcion, clave.Cols.DepDescripcion));
         Assert.Equal(DateTime.Today, clave.Cols.fecha_compra.Value.Date);
-        Assert.Equal(100.5, clave.Cols.Valor_Rescate);
+        Assert.Equal((100.5, 2), (clave.Cols.Valor_Rescate, clave.Cols.tipo_pago));
 
         var anterior = new TActivosFijo(_h.Conexion());
         anterior.Cols = new TREG_ActivosFijos { Num_Anterior = "ANT2-" + e };

@@ -43,6 +43,7 @@ public class CargaMasivaTests
         var d = new Datos(_h);
         var contrato = d.Guardar("M-" + d.Empresa);
         var otro = d.Guardar("M2-" + d.Empresa);
+        _h.Insertar("pl_empleados", "Empresa, Empleado, Nombre, Apellido1, Apellido2, Estado", d.Empresa, 6, "Luis", "Mora", "Vega", "A");
         Assert.True(new TContratoDetalle(_h.Conexion()) { Cols = d.Linea(contrato.Contrato_id, "VIEJA") }.Insert());
         Assert.True(new TContratoDetalle(_h.Conexion()) { Cols = d.Linea(otro.Contrato_id, "OTRA") }.Insert());
 
@@ -88,8 +89,9 @@ public class CargaMasivaTests
         Assert.StartsWith("El Responsable", errores["RES"]);
         Assert.Empty(Lineas(d, contrato.Contrato_id));
 
-        var otra = new TContratoDetalle(_h.Conexion());
-        Assert.True(otra.Validacion_Masiva(Carga(d, contrato.Contrato_id, Valida(d, "OK")), 0, "ana"), otra.MsgError);
+        // The corrected file, uploaded again through the same manager.
+        Assert.True(carga.Validacion_Masiva(Carga(d, contrato.Contrato_id, Valida(d, "OK")), 0, "ana"), carga.MsgError);
+        Assert.Empty(carga._Data.Tables["Errores"].Rows);
         Assert.Single(Lineas(d, contrato.Contrato_id));
     }
 
@@ -115,6 +117,26 @@ public class CargaMasivaTests
         Assert.Equal("El código del Activo AJENO ya existe en el detalle y está asociado al contrato " + otro.Contrato_id, fila.Field<string>("MsgError"));
         Assert.Equal(2, Lineas(d, contrato.Contrato_id).Count);
         Assert.Single(Lineas(d, otro.Contrato_id));
+    }
+
+    [Fact]
+    public void CargaMasiva_TwoUsersAtOnce_EachLoadKeepsItsOwnRows()
+    {
+        var usuarios = new[] { new Datos(_h), new Datos(_h) };
+        var contratos = usuarios.Select(d => d.Guardar("P-" + d.Empresa)).ToArray();
+        var inicio = new Barrier(2);
+        var cargas = Enumerable.Range(0, 2).Select(i => Task.Run(() =>
+        {
+            var carga = new TContratoDetalle(_h.Conexion());
+            var ds = Carga(usuarios[i], contratos[i].Contrato_id, Valida(usuarios[i], "U" + i + "-1"), Valida(usuarios[i], "U" + i + "-2"));
+            inicio.SignalAndWait();
+            return (carga.Validacion_Masiva(ds, 0, "ana"), carga.MsgError);
+        })).ToArray();
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal((true, ""), cargas[i].Result);
+            Assert.Equal(new[] { "U" + i + "-1", "U" + i + "-2" }, Lineas(usuarios[i], contratos[i].Contrato_id).Select(l => l.Num_Anterior).OrderBy(c => c));
+        }
     }
 
     [Fact]

@@ -24,13 +24,26 @@ public class ContratoTests
         Assert.True(carga.ListKey(), carga.MsgError);
         Assert.Equal(("Arrendadora Central", "CRC", "Ana Ruiz Soto", 150000.75m), (carga.Cols.Arrendante_Nombre, carga.Cols.MonedaSimbolo, carga.Cols.Responsable_Nombre, carga.Cols.Monto_Contrato));
         var detalle = Assert.Single(carga.Cols.Detalle);
-        Assert.Equal(("P-1", "Vehiculos", "Doble cabina", "Operaciones " + d.Empresa, 9), (detalle.Num_Anterior, detalle.Descripcion_clase, detalle.Descripcion_subtipo, detalle.Descripcion_area, detalle.id_proveedor));
+        Assert.Equal(("P-1", "Vehiculos", "Doble cabina", "Operaciones " + d.Empresa, 9, 30000.0), (detalle.Num_Anterior, detalle.Descripcion_clase, detalle.Descripcion_subtipo, detalle.Descripcion_area, detalle.id_proveedor, detalle.val_compra_moneda));
 
         var lista = new TContrato(_h.Conexion());
         Assert.True(lista.Listar(new ParamFilter { Numero = primero.Numero_Contrato }), lista.MsgError);
         Assert.Equal("Arrendadora Central", Assert.Single(lista.ColsList).Arrendante_Nombre);
         Assert.True(new TContrato(_h.Conexion()).Listar(new ParamFilter()));
-        Assert.Equal(new[] { primero.Contrato_id, segundo.Contrato_id }, new TContrato(_h.Conexion()).Lista_Web(d.Empresa).Select(c => c.Contrato_id));
+        var web = new TContrato(_h.Conexion());
+        Assert.Equal(new[] { primero.Contrato_id, segundo.Contrato_id }, web.Lista_Web(d.Empresa).Select(c => c.Contrato_id));
+        Assert.Equal(2, web.Lista_Web(d.Empresa).Count);
+
+        // The same manager loads another contract: only that contract's lines.
+        var tercero = d.Guardar("C-" + d.Empresa + "-3");
+        Assert.True(new TContratoDetalle(_h.Conexion()) { Cols = d.Linea(tercero.Contrato_id, "P-3") }.Insert());
+        carga.Cols = new TREG_Contratos { Empresa = d.Empresa, Contrato_id = tercero.Contrato_id };
+        Assert.True(carga.ListKey(), carga.MsgError);
+        Assert.Equal("P-3", Assert.Single(carga.Cols.Detalle).Num_Anterior);
+
+        // Another company holds a contract with the same number; changing and deleting leave it alone.
+        var otra = new Datos(_h);
+        var ajeno = otra.Guardar(segundo.Numero_Contrato);
 
         var cambio = new TContrato(_h.Conexion()) { Cols = d.Contrato(segundo.Numero_Contrato) };
         cambio.Cols.Estado_Contrato = "Vencido";
@@ -43,6 +56,27 @@ public class ContratoTests
         Assert.True(cambio.Eliminar());
         cambio.Cols = new TREG_Contratos { Empresa = d.Empresa, Contrato_id = segundo.Contrato_id };
         Assert.False(cambio.ListKey());
+        var suyo = new TContrato(_h.Conexion()) { Cols = new TREG_Contratos { Empresa = otra.Empresa, Contrato_id = ajeno.Contrato_id } };
+        Assert.True(suyo.ListKey(), suyo.MsgError);
+        Assert.Equal("Vigente", suyo.Cols.Estado_Contrato);
+    }
+
+    [Fact]
+    public void Contrato_SavedAtOnce_EachReadsBackItsOwnId()
+    {
+        var d = new Datos(_h);
+        var inicio = new Barrier(2);
+        var guardados = Enumerable.Range(0, 2).Select(u => Task.Run(() =>
+        {
+            inicio.SignalAndWait();
+            return Enumerable.Range(0, 15).Select(i => d.Guardar("S-" + d.Empresa + "-" + u + "-" + i)).ToList();
+        })).ToArray();
+        foreach (var guardado in guardados.SelectMany(t => t.Result))
+        {
+            var carga = new TContrato(_h.Conexion()) { Cols = new TREG_Contratos { Empresa = d.Empresa, Contrato_id = guardado.Contrato_id } };
+            Assert.True(carga.ListKey(), carga.MsgError);
+            Assert.Equal(guardado.Numero_Contrato, carga.Cols.Numero_Contrato);
+        }
     }
 
     [Fact]

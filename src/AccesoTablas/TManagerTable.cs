@@ -29,22 +29,5 @@ namespace WELVAVEX.AccesoTablas
         {
             _Data.Tables.Clear();
         }
-
-        /// <summary>
-        /// MAX(column) + 1 of the table, 1 for an empty table.
-        /// </summary>
-        public int GetNext_Identity(string pTabla, string pColumna)
-        {
-            TQuery lQry = new TQuery(_Transaccion.Conexion);
-            lQry.Selected(new TMax(new TField(pColumna), pColumna));
-            lQry.From(new TFrom(pTabla, "A"));
-            if (!lQry.Open())
-            {
-                MsgError = lQry.MSG_Error;
-                return 0;
-            }
-            object lMax = lQry.Data.Rows[0][0];
-            return lMax == System.DBNull.Value ? 1 : System.Convert.ToInt32(lMax) + 1;
-        }
     }
 }

@@ -68,7 +68,7 @@ public static class SqlRewriter
         return list;
     }
 
-    /// <summary>SQLite text of a statement: TOP n, WITH (NOLOCK), CONVERT, DATEADD, sys.objects and @@trancount rewritten.</summary>
+    /// <summary>SQLite text of a statement: TOP n, WITH (NOLOCK), CONVERT, DATEADD, sys.objects, SCOPE_IDENTITY and @@trancount rewritten.</summary>
     public static string Rewrite(List<Token> source, int tranCount)
     {
         var t = new List<Token>(source);
@@ -96,6 +96,8 @@ public static class SqlRewriter
                 t.RemoveRange(i, 3);
                 t.InsertRange(i, Token.Split("(SELECT name AS Name FROM sqlite_master WHERE type = 'table')"));
             }
+            else if (t[i].Is("SCOPE_IDENTITY"))
+                t[i] = new Token(TokenKind.Word, "last_insert_rowid");
             else if (t[i].Kind == TokenKind.Variable && t[i].Text.Equals("@@trancount", StringComparison.OrdinalIgnoreCase))
                 t[i] = new Token(TokenKind.Number, tranCount.ToString());
         }
