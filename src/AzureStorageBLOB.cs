@@ -48,7 +48,7 @@ namespace WELVAVEX.ActivosFijos
                 BlobContainerClient blobContainerClient = new BlobContainerClient(ConnectionString, Container);
                 // UploadBlob throws if a blob with this name already exists, so a repeated name
                 // ends in false with the service's message.
-                Azure.Response<Azure.Storage.Blobs.Models.BlobContentInfo> response = blobContainerClient.UploadBlob(pFileName, pStream);
+                blobContainerClient.UploadBlob(pFileName, pStream);
 
                 // The caller's stream is disposed here even though this method didn't open it, so
                 // it can't be reused after the call.
@@ -73,7 +73,7 @@ namespace WELVAVEX.ActivosFijos
             {
                 BlobContainerClient blobContainerClient = new BlobContainerClient(ConnectionString, Container);
                 // Deleting a name that doesn't exist still returns true.
-                Azure.Response<bool> response = blobContainerClient.DeleteBlobIfExists(pFileName);
+                blobContainerClient.DeleteBlobIfExists(pFileName);
 
                 return true;
             }
@@ -88,8 +88,7 @@ namespace WELVAVEX.ActivosFijos
             byte[] bContent;
             try
             {
-                bool bConn = CheckParam();
-                if (bConn == true)
+                if (CheckParam())
                 {
                     BlobContainerClient blobContainerClient = new BlobContainerClient(ConnectionString, Container);
                     BlobClient blobClient = blobContainerClient.GetBlobClient(pFileName);

@@ -115,8 +115,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TRegAFCierre Reg = new TRegAFCierre();
-
                 TQuery StrSql = new TQuery(this._Transaccion.Conexion);
 				StrSql.Selected(new TField("A","Empresa"));
 				StrSql.Selected(new TField("A","Ano"));
@@ -212,8 +210,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TRegAFCierre> Lista = new List<TRegAFCierre>();
-
                 TQuery StrSql = new TQuery(this._Transaccion.Conexion);
 				StrSql.Selected(new TField("A","Empresa"));
 				StrSql.Selected(new TField("A","Ano"));
@@ -287,8 +283,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TRegCierres Reg = new TRegCierres();
-
                 TQuery StrSql = new TQuery(this._Transaccion.Conexion);
 
                 StrSql.Top = 1;

@@ -129,7 +129,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TREG_ActivosFijos> List = new List<TREG_ActivosFijos>();
                 TQuery Q = new TQuery(_Transaccion.Conexion);
                 Q.Selected(new TField("A", "Num_Activo"));
                 Q.Selected(new TField("A", "Num_Anterior"));
@@ -381,7 +380,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TRegPais Reg = new TRegPais();
                 TQuery Q = new TQuery(_Transaccion.Conexion);
                 Q.Selected(new TField("A", "Num_Activo"));
                 Q.Selected(new TField("A", "Num_Anterior"));
@@ -485,7 +483,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TRegPais Reg = new TRegPais();
                 TQuery Q = new TQuery(_Transaccion.Conexion);
                 Q.Selected(new TField("A", "Num_Activo"));
                 Q.Selected(new TField("A", "Num_Anterior"));

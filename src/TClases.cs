@@ -41,7 +41,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public List<TREG_Clase> Lista_Web(ParamFilter pParam) {
 
-            List<TREG_Clase> Result = new List<TREG_Clase>();
             this.ColsList = new List<TREG_Clase>();
             TQuery StrSql = new TQuery(this._Transaccion.Conexion);
             StrSql.Selected(new TField("A", "id_empresa"));
@@ -84,7 +83,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TREG_Monedas> Lista = new List<TREG_Monedas>();
                 TQuery StrSql = new TQuery(this._Transaccion.Conexion);
                 StrSql.Selected(new TField("A", "id_clase"));
                 StrSql.Selected(new TField("A", "id_empresa"));
@@ -169,8 +167,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TREG_Clase Reg = new TREG_Clase();
-
                 TQuery StrSql = new TQuery(this._Transaccion.Conexion);
                 StrSql.Selected(new TField("A", "id_clase"));
                 StrSql.Selected(new TField("A", "id_empresa"));

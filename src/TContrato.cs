@@ -102,7 +102,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TREG_Contratos> Lista = new List<TREG_Contratos>();
                 TQuery Query = new TQuery(_Transaccion.Conexion);
 
                 Query.Selected(new TField("A", "Empresa"));
@@ -691,7 +690,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public List<TREG_Contratos> Lista_Web(int pEmp_Id)
         {
-            List<TREG_Contratos> Lista = new List<TREG_Contratos>();
             ColsList = new List<TREG_Contratos>();
             TQuery Query = new TQuery(_Transaccion.Conexion);
 

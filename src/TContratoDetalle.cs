@@ -848,7 +848,6 @@ namespace WELVAVEX.ActivosFijos
                 // Only the changes to AF_Activos run inside the transaction; the work table was
                 // created and filled outside it.
                 base._Transaccion.BeginTransaction();
-                ParamFilter lFiltros = new ParamFilter();
 
                 if (pAccion == 0)
                 {

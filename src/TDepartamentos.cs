@@ -34,7 +34,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public List<TREG_DepartamentoActivo> Lista_Web()
         {
-            List<TREG_DepartamentoActivo> ret = new List<TREG_DepartamentoActivo>();
             ColsList = new List<TREG_DepartamentoActivo>();
             TQuery Qry = new TQuery(_Transaccion.Conexion);
             //-SELECT
@@ -75,7 +74,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TREG_DepartamentoActivo> ret = new List<TREG_DepartamentoActivo>();
                 TQuery Qry = new TQuery(_Transaccion.Conexion);
                 //-SELECT
                 Qry.Selected(new TField("A", "ID"));
@@ -165,7 +163,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TREG_DepartamentoActivo ret = new TREG_DepartamentoActivo();
                 TQuery Qry = new TQuery(_Transaccion.Conexion);
                 //-SELECT
                 Qry.Selected(new TField("A", "ID"));

@@ -34,7 +34,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public List<TREG_Monedas> Lista_Web(ParamFilter pParam)
         {
-            List<TREG_Monedas> ret = new List<TREG_Monedas>();
             ColsList = new List<TREG_Monedas>();
             TQuery Qry = new TQuery(_Transaccion.Conexion);
             //-SELECT
@@ -79,7 +78,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TREG_Monedas> ret = new List<TREG_Monedas>();
                 TQuery Qry = new TQuery(_Transaccion.Conexion);
                 //-SELECT
                 Qry.Selected(new TField("A", "ID"));
@@ -170,7 +168,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TREG_Monedas ret = new TREG_Monedas();
                 TQuery Qry = new TQuery(_Transaccion.Conexion);
                 //-SELECT
                 Qry.Selected(new TField("A", "ID"));

@@ -35,7 +35,6 @@ namespace WELVAVEX.ActivosFijos
         public List<TREG_Proveedores> Lista_Web(ParamFilter pParam)
         {
             int intNumero = 0;
-            List<TREG_Proveedores> ret = new List<TREG_Proveedores>();
             ColsList = new List<TREG_Proveedores>();
             TQuery Qry = new TQuery(_Transaccion.Conexion);
             //-SELECT
@@ -84,7 +83,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                List<TREG_Proveedores> ret = new List<TREG_Proveedores>();
                 TQuery Qry = new TQuery(_Transaccion.Conexion);
                 //-SELECT
                 Qry.Selected(new TField("A", "ID"));
@@ -171,7 +169,6 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                TREG_Proveedores ret = new TREG_Proveedores();
                 TQuery Qry = new TQuery(_Transaccion.Conexion);
                 //-SELECT
                 Qry.Selected(new TField("A", "ID"));

@@ -28,7 +28,6 @@ namespace WELVAVEX.ActivosFijos
 		/// </summary>
 		public List<TREG_Responsable> Lista_Web(ParamFilter pParam)
 		{
-			List<TREG_Responsable> Lista = new List<TREG_Responsable>();
 			ColsList = new List<TREG_Responsable>();
 			TQuery Query = new TQuery(this._Transaccion.Conexion);
 
@@ -91,7 +90,6 @@ namespace WELVAVEX.ActivosFijos
 		{
 			try
 			{
-				List<TREG_Responsable> Lista = new List<TREG_Responsable>();
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "Empresa"));
@@ -190,7 +188,6 @@ namespace WELVAVEX.ActivosFijos
 		{
 			try
 			{
-				TREG_Responsable Searh = new TREG_Responsable();
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "Empresa"));

@@ -28,7 +28,6 @@ namespace WELVAVEX.ActivosFijos
 		/// </summary>
 		public List<TREG_SubTipoActivo> Lista_Web()
 		{
-			List<TREG_SubTipoActivo> Lista = new List<TREG_SubTipoActivo>();
 			ColsList = new List<TREG_SubTipoActivo>();
 			TQuery Query = new TQuery(this._Transaccion.Conexion);
 
@@ -72,7 +71,6 @@ namespace WELVAVEX.ActivosFijos
 		{
 			try
 			{
-				List<TREG_SubTipoActivo> Lista = new List<TREG_SubTipoActivo>();
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "id_empresa"));
@@ -162,7 +160,6 @@ namespace WELVAVEX.ActivosFijos
 		{
 			try
 			{
-				TREG_SubTipoActivo Searh = new TREG_SubTipoActivo();
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "id_empresa"));

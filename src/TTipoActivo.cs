@@ -27,7 +27,6 @@ namespace WELVAVEX.ActivosFijos
 		/// </summary>
 		public List<TREG_TipoActivo> Lista_Web()
 		{
-			List<TREG_TipoActivo> Lista = new List<TREG_TipoActivo>();
 			ColsList = new List<TREG_TipoActivo>();
 			TQuery Query = new TQuery(this._Transaccion.Conexion);
 
@@ -70,7 +69,6 @@ namespace WELVAVEX.ActivosFijos
 		{
 			try
 			{
-				List<TREG_TipoActivo> Lista = new List<TREG_TipoActivo>();
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "Id_Empresa"));
@@ -161,7 +159,6 @@ namespace WELVAVEX.ActivosFijos
 		{
 			try
 			{
-				TREG_TipoActivo Searh = new TREG_TipoActivo();
 				TQuery Query = new TQuery(this._Transaccion.Conexion);
 
 				Query.Selected(new TField("A", "Id_Empresa"));
