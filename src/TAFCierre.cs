@@ -351,17 +351,14 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TRegAFCierre>();
             foreach (DataRow item in _Data.Tables[0].Rows)
             {
-                TRegAFCierre Reg = new TRegAFCierre();
                 // Record_Col also overwrites Cols on every row, so after a list load Cols holds
                 // the last row.
-                Reg = Record_Col(item);
-                ColsList.Add(Reg);
+                ColsList.Add(Record_Col(item));
             }
         }
 
         void Record_Load()
         {
-            this.Cols = new TRegAFCierre();
             this.Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
 

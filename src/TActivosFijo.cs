@@ -241,9 +241,7 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TREG_ActivosFijos>();
             foreach (DataRow Item in _Data.Tables[0].Rows)
             {
-                TREG_ActivosFijos Reg = new TREG_ActivosFijos();
-                Reg = Record_Col(Item);
-                ColsList.Add(Reg);
+                ColsList.Add(Record_Col(Item));
             }
         }
         /// <summary>
@@ -251,7 +249,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         private void Record_Load()
         {
-            Cols = new TREG_ActivosFijos();
             Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
         /// <summary>

@@ -60,9 +60,7 @@ namespace WELVAVEX.ActivosFijos
             {
                 foreach (DataRow item in StrSql.Data.Rows)
                 {
-                    TREG_Clase ItemObject = new TREG_Clase();
-                    ItemObject = Record_Col(item);
-                    this.ColsList.Add(ItemObject);
+                    this.ColsList.Add(Record_Col(item));
                 }
             }
             else
@@ -132,15 +130,12 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TREG_Clase>();
             foreach (DataRow item in _Data.Tables[0].Rows)
             {
-                TREG_Clase Reg = new TREG_Clase();
-                Reg = Record_Col(item);
-                ColsList.Add(Reg);
+                ColsList.Add(Record_Col(item));
             }
         }
 
         void Record_Load()
         {
-            this.Cols = new TREG_Clase();
             this.Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
 

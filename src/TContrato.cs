@@ -218,9 +218,7 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TREG_Contratos>();
             foreach (DataRow Item in _Data.Tables[0].Rows)
             {
-                TREG_Contratos Cols = new TREG_Contratos();
-                Cols = Record_Col(Item);
-                ColsList.Add(Cols);
+                ColsList.Add(Record_Col(Item));
             }
         }
         /// <summary>
@@ -228,7 +226,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         private void Record_Load()
         {
-            Cols = new TREG_Contratos();
             Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
         /// <summary>
@@ -480,9 +477,7 @@ namespace WELVAVEX.ActivosFijos
                         ColsListDetalle = new List<TREG_Contratos_Detalle>();
                         foreach (DataRow Item in Query.Data.Rows)
                         {
-                            TREG_Contratos_Detalle Item2 = new TREG_Contratos_Detalle();
-                            Item2 = Record_ColDetalle(Item);
-                            ColsListDetalle.Add(Item2);
+                            ColsListDetalle.Add(Record_ColDetalle(Item));
                         }
                         Cols.Detalle = ColsListDetalle;
                         Result = true;
@@ -727,9 +722,7 @@ namespace WELVAVEX.ActivosFijos
                 // last contract.
                 foreach (DataRow Item in Query.Data.Rows)
                 {
-                    TREG_Contratos Cols = new TREG_Contratos();
-                    Cols = Record_Col(Item);
-                    ColsList.Add(Cols);
+                    ColsList.Add(Record_Col(Item));
                 }
             }
             else

@@ -52,11 +52,9 @@ namespace WELVAVEX.ActivosFijos
             {
                 foreach (DataRow Row in Qry.Data.Rows)
                 {
-                    TREG_DepartamentoActivo Reg = new TREG_DepartamentoActivo();
                     // Record_Col also replaces Cols, so after the loop Cols holds the last row
                     // read.
-                    Reg = Record_Col(Row);
-                    ColsList.Add(Reg);
+                    ColsList.Add(Record_Col(Row));
                 }
             }
             else
@@ -128,9 +126,7 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TREG_DepartamentoActivo>();
             foreach (DataRow Row in _Data.Tables[0].Rows)
             {
-                TREG_DepartamentoActivo Reg = new TREG_DepartamentoActivo();
-                Reg = Record_Col(Row);
-                ColsList.Add(Reg);
+                ColsList.Add(Record_Col(Row));
             }
         }
         /// <summary>
@@ -138,7 +134,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         private void Record_Load()
         {
-            Cols = new TREG_DepartamentoActivo();
             Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
         /// <summary>

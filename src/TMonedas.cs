@@ -58,9 +58,7 @@ namespace WELVAVEX.ActivosFijos
             {
                 foreach (DataRow Row in Qry.Data.Rows)
                 {
-                    TREG_Monedas Reg = new TREG_Monedas();
-                    Reg = Record_Col(Row);
-                    ColsList.Add(Reg);
+                    ColsList.Add(Record_Col(Row));
                 }
             }
             else
@@ -132,9 +130,7 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TREG_Monedas>();
             foreach (DataRow Row in _Data.Tables[0].Rows)
             {
-                TREG_Monedas Reg = new TREG_Monedas();
-                Reg = Record_Col(Row);
-                ColsList.Add(Reg);
+                ColsList.Add(Record_Col(Row));
             }
         }
         /// <summary>
@@ -142,7 +138,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         private void Record_Load()
         {
-            Cols = new TREG_Monedas();
             Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
         /// <summary>

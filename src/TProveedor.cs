@@ -63,9 +63,7 @@ namespace WELVAVEX.ActivosFijos
                 // Rows go into the new ColsList, which is also the list returned.
                 foreach (DataRow Row in Qry.Data.Rows)
                 {
-                    TREG_Proveedores Reg = new TREG_Proveedores();
-                    Reg = Record_Col(Row);
-                    ColsList.Add(Reg);
+                    ColsList.Add(Record_Col(Row));
                 }
             }
             else
@@ -135,9 +133,7 @@ namespace WELVAVEX.ActivosFijos
             ColsList = new List<TREG_Proveedores>();
             foreach (DataRow Row in _Data.Tables[0].Rows)
             {
-                TREG_Proveedores Reg = new TREG_Proveedores();
-                Reg = Record_Col(Row);
-                ColsList.Add(Reg);
+                ColsList.Add(Record_Col(Row));
             }
         }
         /// <summary>
@@ -145,7 +141,6 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         private void Record_Load()
         {
-            Cols = new TREG_Proveedores();
             Cols = Record_Col(_Data.Tables[0].Rows[0]);
         }
         /// <summary>

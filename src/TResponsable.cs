@@ -67,9 +67,7 @@ namespace WELVAVEX.ActivosFijos
 			{
 				foreach (System.Data.DataRow Item in Query.Data.Rows)
 				{
-					TREG_Responsable Fila = new TREG_Responsable();
-					Fila = Record_Col(Item);
-					ColsList.Add(Fila);
+					ColsList.Add(Record_Col(Item));
 				}
 			}
 			else
@@ -146,9 +144,7 @@ namespace WELVAVEX.ActivosFijos
 			ColsList = new List<TREG_Responsable>();
 			foreach (System.Data.DataRow Item in this._Data.Tables[0].Rows)
 			{
-				TREG_Responsable Fila = new TREG_Responsable();
-				Fila = Record_Col(Item);
-				ColsList.Add(Fila);
+				ColsList.Add(Record_Col(Item));
 			}
 		}
 
@@ -158,7 +154,6 @@ namespace WELVAVEX.ActivosFijos
 		/// </summary>
 		private void Record_Load()
 		{
-			this.Cols = new TREG_Responsable();
 			this.Cols = Record_Col(this._Data.Tables[0].Rows[0]);
 		}
 

@@ -48,9 +48,7 @@ namespace WELVAVEX.ActivosFijos
 			{
 				foreach (System.Data.DataRow Item in Query.Data.Rows)
 				{
-					TREG_SubTipoActivo Fila = new TREG_SubTipoActivo();
-					Fila = Record_Col(Item);
-					ColsList.Add(Fila);
+					ColsList.Add(Record_Col(Item));
 				}
 			}
 			else
@@ -122,9 +120,7 @@ namespace WELVAVEX.ActivosFijos
 			ColsList = new List<TREG_SubTipoActivo>();
 			foreach (System.Data.DataRow Item in this._Data.Tables[0].Rows)
 			{
-				TREG_SubTipoActivo Fila = new TREG_SubTipoActivo();
-				Fila = Record_Col(Item);
-				ColsList.Add(Fila);
+				ColsList.Add(Record_Col(Item));
 			}
 		}
 
@@ -133,7 +129,6 @@ namespace WELVAVEX.ActivosFijos
 		/// </summary>
 		private void Record_Load()
 		{
-			this.Cols = new TREG_SubTipoActivo();
 			this.Cols = Record_Col(this._Data.Tables[0].Rows[0]);
 		}
 

@@ -47,9 +47,7 @@ namespace WELVAVEX.ActivosFijos
 			{
 				foreach (System.Data.DataRow Item in Query.Data.Rows)
 				{
-					TREG_TipoActivo Fila = new TREG_TipoActivo();
-					Fila = Record_Col(Item);
-					ColsList.Add(Fila);
+					ColsList.Add(Record_Col(Item));
 				}
 			}
 			else
@@ -120,9 +118,7 @@ namespace WELVAVEX.ActivosFijos
 			ColsList = new List<TREG_TipoActivo>();
 			foreach (System.Data.DataRow Item in this._Data.Tables[0].Rows)
 			{
-				TREG_TipoActivo Fila = new TREG_TipoActivo();
-				Fila = Record_Col(Item);
-				ColsList.Add(Fila);
+				ColsList.Add(Record_Col(Item));
 			}
 		}
 
@@ -132,7 +128,6 @@ namespace WELVAVEX.ActivosFijos
 		/// </summary>
 		private void Record_Load()
 		{
-			this.Cols = new TREG_TipoActivo();
 			this.Cols = Record_Col(this._Data.Tables[0].Rows[0]);
 		}
 
