@@ -561,10 +561,7 @@ namespace WELVAVEX.ActivosFijos
                         Record_Load();
                         // Carga_Detalle runs after Record_Load because it filters on the Empresa
                         // and Contrato_id now held in Cols.
-                        if (Carga_Detalle())
-                            return true;
-                        else
-                            return false;
+                        return Carga_Detalle();
                     }
                     else
                     {

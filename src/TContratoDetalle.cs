@@ -40,7 +40,7 @@ namespace WELVAVEX.ActivosFijos
                .Where(new TField("Num_Anterior"), OperadoresFiltros.Igual, new TValue(Cols.Num_Anterior));
                 if (lQry.Open())
                 {
-                    return lQry.RowCount > 0 ? true : false;
+                    return lQry.RowCount > 0;
                 }
                 else
                 {
@@ -818,7 +818,7 @@ namespace WELVAVEX.ActivosFijos
                 // Company and contract come only from the first row; every row is assumed to
                 // belong to them. An empty table throws here, and the catch below reports the
                 // failure.
-                Cols.id_empresa = (int)pDsContratos.Tables[0].Rows[0].Field<int>("id_empresa");
+                Cols.id_empresa = pDsContratos.Tables[0].Rows[0].Field<int>("id_empresa");
                 Cols.Contrato_id = pDsContratos.Tables[0].Rows[0].Field<int>("Contrato_id");
                 Cols.Quien_Creo = pUsuario;
                 Cols.Quien_Modifico = pUsuario;
