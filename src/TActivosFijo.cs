@@ -16,7 +16,7 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public TREG_ActivosFijos Cols { get; set; }
         /// <summary>
-        /// Filled by Listar. Rows accumulate across calls on the same instance.
+        /// Filled by Listar, which starts it anew on each call.
         /// </summary>
         public List<TREG_ActivosFijos> ColsList { get; set; }
 
