@@ -60,7 +60,7 @@ namespace WELVAVEX.ActivosFijos
         {
             try
             {
-                bool lError = true;
+                bool lResult = true;
                 TInsert lInsert = new TInsert(_Transaccion.Conexion);
                 lInsert.Table = "AF_Activos";
                 // The number comes from the current maximum plus one. A lookup failure yields 0,
@@ -115,9 +115,9 @@ namespace WELVAVEX.ActivosFijos
                 {
                     Metodos.Save_Msg(this, lInsert.MSG_Error, "Guardar");
                     MsgError = lInsert.MSG_Error;
-                    lError = false;
+                    lResult = false;
                 }
-                return lError;
+                return lResult;
             }
             catch (Exception ex)
             {
@@ -810,7 +810,7 @@ namespace WELVAVEX.ActivosFijos
         /// </summary>
         public bool Validacion_Masiva(System.Data.DataSet pDsContratos, int pAccion, string pUsuario)
         {
-            bool lError = false;
+            bool lResult = false;
             string _Tabla = string.Empty;
             try
             {
@@ -883,7 +883,7 @@ namespace WELVAVEX.ActivosFijos
                     }
                 }
 
-                lError = true;
+                lResult = true;
                 base._Transaccion.Commit();
 
                 // A failure to drop the work table after the commit is rethrown into the outer
@@ -899,12 +899,12 @@ namespace WELVAVEX.ActivosFijos
             }
             catch (Exception ex)
             {
-                lError = false;
+                lResult = false;
                 base._Transaccion.RollBack();
                 EliminarTablaTemporal(_Tabla);
                 base.MsgError = ex.Message;
             }
-            return lError;
+            return lResult;
         }
         private void EliminarTablaTemporal(string _Tabla)
         {
