@@ -337,33 +337,33 @@ namespace WELVAVEX.ActivosFijos
             Q.Selected(new TField("S", "des_subtipo", "SubTipoDescripcion"));
             // All joins are left joins, so an asset with no matching area, department, class,
             // type or subtype is still returned, and the description for it is null.
-            TJoin J = new TJoin(TTipoJoin.Left, "PL_Areas", "C");
-            J.Where(new TField("A", "id_area"), OperadoresFiltros.Igual, new TField("C", "Id"));
+            TJoin JArea = new TJoin(TTipoJoin.Left, "PL_Areas", "C");
+            JArea.Where(new TField("A", "id_area"), OperadoresFiltros.Igual, new TField("C", "Id"));
             TJoin JDep = new TJoin(TTipoJoin.Left, "PL_Departamentos", "D");
             JDep.Where(new TField("A", "id_departamento"), OperadoresFiltros.Igual, new TField("D", "Id"));
             // Departments are matched on both id and company, so the same department id in
             // another company does not match.
             JDep.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("D", "Empresa"));
-            TJoin J1 = new TJoin(TTipoJoin.Left, "AF_Clases", "E");
-            J1.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("E", "id_empresa"));
-            J1.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("E", "id_clase"));
+            TJoin JClase = new TJoin(TTipoJoin.Left, "AF_Clases", "E");
+            JClase.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("E", "id_empresa"));
+            JClase.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("E", "id_clase"));
             // Types are keyed by company, class and type together. Changing any of those three
             // ids on the asset changes which type description is found.
-            TJoin J2 = new TJoin(TTipoJoin.Left, "AF_Tipos", "T");
-            J2.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("T", "Id_Empresa"));
-            J2.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("T", "Id_Clase"));
-            J2.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("T", "Id_Tipo"));
+            TJoin JTipo = new TJoin(TTipoJoin.Left, "AF_Tipos", "T");
+            JTipo.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("T", "Id_Empresa"));
+            JTipo.Where(new TField("A", "id_clase"), OperadoresFiltros.Igual, new TField("T", "Id_Clase"));
+            JTipo.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("T", "Id_Tipo"));
             // Subtypes are matched on company, type and subtype.
-            TJoin J3 = new TJoin(TTipoJoin.Left, "AF_Sub_Tipos", "S");
-            J3.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("S", "id_empresa"));
-            J3.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("S", "id_tipo"));
-            J3.Where(new TField("A", "id_sub_tipo"), OperadoresFiltros.Igual, new TField("S", "id_sub_tipo"));
+            TJoin JSubTipo = new TJoin(TTipoJoin.Left, "AF_Sub_Tipos", "S");
+            JSubTipo.Where(new TField("A", "id_empresa"), OperadoresFiltros.Igual, new TField("S", "id_empresa"));
+            JSubTipo.Where(new TField("A", "id_tipo"), OperadoresFiltros.Igual, new TField("S", "id_tipo"));
+            JSubTipo.Where(new TField("A", "id_sub_tipo"), OperadoresFiltros.Igual, new TField("S", "id_sub_tipo"));
 
-            Q.From(J);
+            Q.From(JArea);
             Q.From(JDep);
-            Q.From(J1);
-            Q.From(J2);
-            Q.From(J3);
+            Q.From(JClase);
+            Q.From(JTipo);
+            Q.From(JSubTipo);
         }
 
         #region ListKey
