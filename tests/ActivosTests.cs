@@ -3,7 +3,7 @@ using WELVAVEX.ActivosFijos;
 
 namespace ActivosFijos.Tests;
 
-/// <summary>Job 12: the fixed-asset register.</summary>
+/// <summary>The fixed-asset register.</summary>
 [Collection("hosts")]
 public class ActivosTests
 {

@@ -5,7 +5,7 @@ using WELVAVEX.ActivosFijos;
 
 namespace ActivosFijos.Tests;
 
-/// <summary>Job 17 and the Remove part of job 15: files in Blob Storage, on Azurite.</summary>
+/// <summary>Files in Blob Storage, on Azurite, and TContratoDetalle.Remove, which deletes a line's files first.</summary>
 [Collection("hosts")]
 public class BlobTests
 {

@@ -3,7 +3,7 @@ using WELVAVEX.ActivosFijos;
 
 namespace ActivosFijos.Tests;
 
-/// <summary>Job 16: bulk upload of a contract's asset lines.</summary>
+/// <summary>Bulk upload of a contract's asset lines.</summary>
 [Collection("hosts")]
 public class CargaMasivaTests
 {

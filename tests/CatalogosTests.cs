@@ -3,7 +3,7 @@ using WELVAVEX.ActivosFijos;
 
 namespace ActivosFijos.Tests;
 
-/// <summary>Jobs 1 to 9: the catalogs a front end fills its lists from.</summary>
+/// <summary>The catalogs a front end fills its lists from.</summary>
 [Collection("hosts")]
 public class CatalogosTests
 {

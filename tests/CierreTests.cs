@@ -3,7 +3,7 @@ using WELVAVEX.ActivosFijos;
 
 namespace ActivosFijos.Tests;
 
-/// <summary>Jobs 10 and 11: month closings and the module's consecutive number.</summary>
+/// <summary>Month closings and the module's consecutive number.</summary>
 [Collection("hosts")]
 public class CierreTests
 {

@@ -3,7 +3,7 @@ using WELVAVEX.ActivosFijos;
 
 namespace ActivosFijos.Tests;
 
-/// <summary>Jobs 13 to 15: lease contracts, their file links and their asset lines.</summary>
+/// <summary>Lease contracts, their file links and their asset lines.</summary>
 [Collection("hosts")]
 public class ContratoTests
 {
