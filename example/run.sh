@@ -14,7 +14,7 @@ sql_pid=$!
 node_modules/.bin/azurite-blob --blobHost 127.0.0.1 --blobPort "$blob_port" --skipApiVersionCheck --silent --location "$blob_dir" > /dev/null &
 blob_pid=$!
 # Azurite's graceful stop waits out its idle connections; its data is thrown away, so it is killed.
-trap 'kill $sql_pid 2>/dev/null; kill -9 $blob_pid 2>/dev/null; wait $sql_pid $blob_pid 2>/dev/null; rm -rf "$blob_dir"' EXIT
+trap 'kill $sql_pid 2>/dev/null; kill -9 $blob_pid 2>/dev/null; wait $sql_pid $blob_pid 2>/dev/null || true; rm -rf "$blob_dir"' EXIT
 for port in "$sql_port" "$blob_port"; do
   for _ in $(seq 1 100); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 done
